@@ -1,0 +1,18 @@
+using Unity.Behavior;
+
+/// <summary>
+/// Unity serializes enum values by number, so inserting or reordering members changes values
+/// already stored in assets.
+/// </summary>
+[BlackboardEnum]
+public enum EVisitorState
+{
+    /// <summary>
+    /// GoToTavern is 0, the default for an unset value.
+    /// </summary>
+    GoToTavern,
+    GoToOrderStation,
+    Eating,
+    Paying,
+    GoToExit
+}

@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Game.Placeables
+{
+    /// <summary>
+    /// Кеширует текущую PlaceableZone, над/в которой оказался объект (курсор/призрак).
+    /// </summary>
+    public sealed class PlaceableZoneTracker : MonoBehaviour
+    {
+        /// <summary>
+        /// Zones the object is currently overlapping; a zone with several colliders is entered on
+        /// each, so entries can be out of step with the actual overlap.
+        /// </summary>
+        private readonly HashSet<PlaceableZone> _zones = new();
+        private PlaceableZone _lastZone;
+
+        /// <summary>
+        /// Prefers the most recently entered zone while still overlapped; otherwise any remaining
+        /// zone in unspecified order, or null.
+        /// </summary>
+        public PlaceableZone CurrentZone
+        {
+            get
+            {
+                if (_lastZone != null && _zones.Contains(_lastZone))
+                {
+                    return _lastZone;
+                }
+
+                foreach (var z in _zones)
+                {
+                    return z;
+                }
+
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Zones are found through parents, so a trigger collider on any child of a PlaceableZone
+        /// counts.
+        /// </summary>
+        private void OnTriggerEnter(Collider other)
+        {
+            var zone = other.GetComponentInParent<PlaceableZone>();
+            if (zone == null)
+            {
+                return;
+            }
+
+            _zones.Add(zone);
+            _lastZone = zone;
+        }
+
+        private void OnTriggerExit(Collider other)
+        {
+            var zone = other.GetComponentInParent<PlaceableZone>();
+            if (zone == null)
+            {
+                return;
+            }
+
+            _zones.Remove(zone);
+            if (_lastZone == zone)
+            {
+                _lastZone = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Cysharp.Threading.Tasks;
+using Db.Residents;
+using Game.Characters;
+using Game.Characters.Interfaces;
+using Game.Residents.Signals;
+using Game.Interactables.Data;
+using Zenject;
+using UnityEngine;
+
+namespace Game
+{
+    /// <summary>
+    /// MonoBehaviour with no members.
+    /// </summary>
+    public sealed class ResidentsManager : MonoBehaviour
+    {
+    }
+}

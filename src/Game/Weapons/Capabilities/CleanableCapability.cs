@@ -1,0 +1,18 @@
+using UnityEngine;
+using Zenject;
+using Game.UI.Managers;
+using Db.World.Locations.Configs;
+using Game.Placeables;
+
+namespace Game.Weapons.Capabilities
+{
+    public sealed class CleanableCapability : MonoBehaviour
+    {
+        /// <summary>
+        /// Empty; calling it has no effect.
+        /// </summary>
+        public void Clean()
+        {
+        }
+    }
+}
