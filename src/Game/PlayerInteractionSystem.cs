@@ -1,10 +1,7 @@
-using Core.Audios;
 using Cysharp.Threading.Tasks;
 using Game.Characters.Interfaces;
 using Game.Interactables;
 using Game.Interactables.Managers;
-using Game.Minigames.Active.FirePlaces;
-using Game.Minigames.Active.Flies.Core;
 using Game.Placeables;
 using Game.UI.Hud;
 using UnityEngine;

@@ -1,8 +1,6 @@
 using Cysharp.Threading.Tasks;
-using Db.Residents;
 using Game.Characters;
 using Game.Characters.Interfaces;
-using Game.Residents.Signals;
 using Game.Interactables.Data;
 using Zenject;
 using UnityEngine;

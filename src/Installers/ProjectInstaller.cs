@@ -1,4 +1,5 @@
 using Core.IdMapping;
+using Core.SaveSystem;
 using Core.SaveSystem.Impls;
 using Db.Characters.Impls;
 using Db.Containers.Impls;

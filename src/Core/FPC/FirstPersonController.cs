@@ -23,7 +23,7 @@ namespace Core.FPC
     {
         [Header("FPC Settings")]
         [SerializeField] private FpcData fpcData;
-        [SerializeField] private Camera playerCamera;
+        [SerializeField] private UnityEngine.Camera playerCamera;
         [SerializeField] private Transform headBobJoint;
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace Core.Utils
     {
         [Header("Настройки")]
         [SerializeField]
-        private Camera targetCamera;
+        private UnityEngine.Camera targetCamera;
 
         [Header("Блокировка осей (используется только если rotateOnlyYAxis = false)")]
         [SerializeField]
@@ -39,7 +39,7 @@ namespace Core.Utils
             // up.
             if (targetCamera == null)
             {
-                targetCamera = Camera.main;
+                targetCamera = UnityEngine.Camera.main;
             }
 
             if (targetCamera != null)

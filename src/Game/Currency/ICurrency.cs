@@ -32,6 +32,7 @@ namespace Game.Currency
         Resource,
         Special,
         Weapon,
-        Placeable
+        Placeable,
+        None
     }
 }

@@ -93,7 +93,7 @@ namespace Game.Teleport
         private static bool TryResolveDestination(ETeleportLocationId destinationId, out Transform destinationTransform)
         {
             destinationTransform = null;
-            if (destinationId == ETeleportLocationId.Undefined)
+            if (destinationId == ETeleportLocationId.None)
             {
                 return false;
             }

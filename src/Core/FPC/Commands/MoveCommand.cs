@@ -27,8 +27,8 @@ namespace Core.FPC.Commands
 
             float baseSpeed = _dataHelper.BaseWalkSpeed;
             if (_dataHelper.IsCrouched) baseSpeed *= _dataHelper.CrouchData.speedReduction;
-            // Sprint replaces the crouch-reduced speed entirely; the sprint cooldown flag is never
-            // set in this code.
+            // Sprint replaces the crouch-reduced speed entirely, except during the sprint cooldown
+            // that SprintCommand sets.
             float targetSpeed = (_dataHelper.IsSprinting && !_dataHelper.IsSprintCooldown)
                 ? _dataHelper.SprintData.sprintSpeed
                 : baseSpeed;

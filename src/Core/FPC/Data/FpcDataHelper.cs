@@ -4,7 +4,7 @@ namespace Core.FPC.Data
 {
     public sealed class FpcDataHelper
     {
-        public Camera PlayerCamera { get; set; }
+        public UnityEngine.Camera PlayerCamera { get; set; }
         public CharacterController Controller { get; set; }
         public Vector3 OriginalScale { get; set; }
         public Transform Transform { get; set; }
@@ -61,7 +61,7 @@ namespace Core.FPC.Data
             FpcData config,
             CharacterController controller,
             Transform playerTransform,
-            Camera playerCamera,
+            UnityEngine.Camera playerCamera,
             Transform headBobJoint
             )
         {

@@ -1,7 +1,6 @@
 using System;
 using Core.IdMapping;
 using Game.Core.Uids;
-using Game.Interfaces;
 using Game.Interactables;
 using Game.Characters.Interfaces;
 using UniRx;
@@ -10,8 +9,8 @@ using UnityEngine;
 namespace Game.Characters.Lilith
 {
   /// <summary>
-  /// Adapter that exposes a LilithView as a character and quest giver; only Uid, Guid, Go and
-  /// SetQuestState read the view, and the other members keep their default values.
+  /// Adapter that exposes a LilithView as a character and quest giver; only Uid, Guid, Go, MoveTo
+  /// and SetQuestState use the view, and the reactive stats other than CurrentState stay null.
   /// </summary>
   public sealed class LilithController : ICharacter, IQuestGiver
   {
@@ -38,10 +37,19 @@ namespace Game.Characters.Lilith
     public ReactiveProperty<float> MaxHealth { get; }
     public ReactiveProperty<float> Energy { get; }
     public ReactiveProperty<float> MaxEnergy { get; }
-    public float MoveSpeed { get; }
-    public ReactiveProperty<CharacterState> CurrentState { get; }
+    public float MoveSpeed { get; private set; }
+    public ReactiveProperty<CharacterState> CurrentState { get; } = new(CharacterState.Idle);
     public Vector3 Position { get; }
     public Vector3 LookDirection { get; }
+
+    public void SetBaseSpeed(float speed) => MoveSpeed = speed;
+    public void MoveTo(Vector3 position) => _view.transform.position = position;
+    public void LookAt(Vector3 direction) { }
+    public void Interact(IInteractable interactable) { }
+    public void Heal(float amount) { }
+    public bool UseEnergy(float amount) => true;
+    public void RestoreEnergy(float amount) { }
+    public void ChangeState(CharacterState state) => CurrentState.Value = state;
 
 
     public void SetQuestState(QuestGiverQuestsState state)

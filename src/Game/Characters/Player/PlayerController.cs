@@ -3,10 +3,7 @@ using ModestTree;
 using Game.Characters.Interfaces;
 using Game.Core.Interfaces;
 using Game.Core.Uids;
-using Game.InteractableObjects.Instances.Bed.PlayerView;
-using Game.InteractableObjects.Instances.Bed.Signals;
 using Game.Interactables;
-using Game.Weapons.Interfaces;
 using Game.Weapons.Signals;
 using UniRx;
 using UnityEngine;
@@ -17,7 +14,7 @@ namespace Game.Characters.Player {
   /// Player wrapper over PlayerView that reacts to weapon equip signals and forwards hints, damage
   /// and teleports.
   /// </summary>
-  public sealed class PlayerController : IPlayer {
+  public sealed class PlayerController : IPlayer, IInitializable, IDisposable {
     private readonly PlayerView _view;
     private readonly SignalBus _signalBus;
     public Uid Uid => _view.Uid;

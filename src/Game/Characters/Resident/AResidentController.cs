@@ -19,7 +19,7 @@ namespace Game.Characters.Resident {
   /// Shared controller for navmesh residents: it owns speed, threat target and visibility, and
   /// forwards visuals to the view.
   /// </summary>
-  public abstract class AResidentController<TView, TSettings> : IResident
+  public abstract class AResidentController<TView, TSettings> : IResident, IInitializable, IDisposable, IGatherable, IBuffable
     where TView : IResidentView
     where TSettings : AResidentAIData {
     protected readonly TSettings Settings;

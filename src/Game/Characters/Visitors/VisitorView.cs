@@ -2,6 +2,7 @@ using System;
 using Unity.Behavior;
 using UnityEngine;
 using UnityEngine.AI;
+using Action = System.Action;
 
 namespace Game.Characters.Visitors {
   public class VisitorView : MonoBehaviour {

@@ -1,4 +1,3 @@
-using Game.Core;
 using UniRx;
 
 namespace Game.Core.Interfaces

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Core.Events;
 using Core.IdMapping;
 using Db.Currencies;
 using Db.Currencies.Impls;

@@ -1,7 +1,6 @@
 using Cysharp.Threading.Tasks;
 using Game.Characters.Interfaces;
 using Game.Interactables.Data;
-using Game.Interactables.Interfaces;
 using Game.Interactables.Signals;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -93,12 +92,12 @@ namespace Game.Interactables.Impls
         {
             // Built anew on each call, so it reflects the current position and field values.
             return new InteractionData(
-                uid: uid,
+                id: uid,
                 name: objectName,
                 description: description,
                 type: InteractableType,
                 position: Position,
-                radius: interactionRadius
+                interactionRadius: interactionRadius
             );
         }
 

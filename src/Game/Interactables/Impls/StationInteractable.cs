@@ -182,7 +182,7 @@ namespace Game.Interactables.Impls
                 if (kvp.Value > 0)
                 {
                     var candidate = _dishMenuBase.GetDishByCurrencyId(kvp.Key);
-                    if (candidate != null && candidate.id != Uid.Empty)
+                    if (candidate != null && candidate.id != Game.Core.Uids.Uid.Empty)
                     {
                         dish = candidate;
                         break;
@@ -191,7 +191,7 @@ namespace Game.Interactables.Impls
             }
             
             // A dish needing no container never gets a hint.
-            if (dish == null || dish.resNeedToTake == Uid.Empty)
+            if (dish == null || dish.resNeedToTake == Game.Core.Uids.Uid.Empty)
                 return null;
             
             if (_playerHeldItemService != null && _playerHeldItemService.HasHeldItem)

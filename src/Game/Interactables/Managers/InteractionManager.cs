@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using UnityEngine;
 using Zenject;
-using Game.Interactables.Interfaces;
 using Core.IdMapping;
 using Game.Core.Uids;
 using Game.Interactables.Data;

@@ -1,13 +1,11 @@
 using System;
 using Game.Currency;
 using Game.Inventory.Abstractions;
-using Game.Inventory.DTO;
 using Zenject;
 using Db.Currencies;
 using Game.Inventory.Domain;
 using Game.Wallets.Impls;
 using Game.Core.Uids;
-using Database.Currency;
 
 namespace Game.Inventory.Application
 {

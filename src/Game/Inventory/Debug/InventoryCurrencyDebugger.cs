@@ -9,7 +9,6 @@ using Game.Currency;
 using Game.Inventory;
 using Game.Inventory.Abstractions;
 using Game.Inventory.Domain;
-using Game.Inventory.DTO;
 using Db.Utils;
 using Core.IdMapping;
 

@@ -1,4 +1,3 @@
-using IngameDebugConsole;
 using UnityEngine;
 using Zenject;
 using Db.Currencies;
@@ -7,7 +6,6 @@ using Game.Currency;
 using Game.Inventory;
 using Game.Inventory.Abstractions;
 using Game.Inventory.Domain;
-using Game.Inventory.DTO;
 using Core.IdMapping;
 
 namespace Game.Inventory.Debug

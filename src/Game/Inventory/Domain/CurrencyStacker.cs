@@ -52,7 +52,7 @@ namespace Game.Inventory.Domain
                 return false;
             }
 
-            if (currencyVo.type == CurrencyType.None)
+            if (currencyVo.type == ECurrencyType.None)
             {
                 // Currencies of type None are treated as success without touching the inventory.
                 return true; // Игнорируем пустые валюты

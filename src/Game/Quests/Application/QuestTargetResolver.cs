@@ -30,7 +30,7 @@ namespace Game.Quests.Application
             // For kill goals the target id is a currency id; it resolves only when that currency
             // is of the Weapon type and maps to a weapon, and otherwise null is returned without
             // falling back to the interactable search.
-            if (type == ObjectiveType.KillEntity)
+            if (type == ObjectiveType.Kill)
             {
                 // Враг: ищем currency типа Weapon, который является целью kill, затем находим оружие и его холдер
                 if (_currenciesBase != null

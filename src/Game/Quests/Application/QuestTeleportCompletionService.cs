@@ -41,7 +41,7 @@ namespace Game.Quests.Application
                     continue;
                 // A None destination is skipped with a warning instead of sending a request with
                 // no target.
-                if (action.eTeleportDestination == ETeleportDestination.None)
+                if (action.eTeleportDestination == Db.Teleport.ETeleportLocationId.None)
                 {
                     Debug.LogWarning(
                         $"{LogPrefix} Пустая точка телепорта для квеста {questData.questId}");

@@ -67,7 +67,7 @@ namespace Game.UI.DishMenu
             var root = _uiDocument.rootVisualElement;
             _controller.InitializeUI(root);
             // The menu starts hidden; Show or Toggle must be called to open it.
-            _controller.Hide(animate: true);
+            _controller.Hide(hideInventory: true);
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Game.UI.DishMenu
         /// </summary>
         public void Hide()
         {
-            _controller?.Hide(animate: true);
+            _controller?.Hide(hideInventory: true);
         }
 
         /// <summary>

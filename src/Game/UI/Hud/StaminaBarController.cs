@@ -1,8 +1,5 @@
 using Cysharp.Threading.Tasks;
-using Game.Gameplay.Gates;
-using Game.State.Shared;
 using Game.Services;
-using Game.State.Keycards;
 using Game.Weapons.Signals;
 using Core.FPC;
 using Core.FPC.Data;

@@ -1,9 +1,6 @@
 using System;
 using Cysharp.Threading.Tasks;
-using Game.Gameplay.Gates;
-using Game.State.Shared;
 using Game.Services;
-using Game.State.Keycards;
 using Game.Weapons.Signals;
 using UnityEngine;
 using UnityEngine.UIElements;

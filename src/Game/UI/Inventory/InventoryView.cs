@@ -1,5 +1,4 @@
 using Game.Core.Uids;
-using Game.State.Inventory;
 using Core.IdMapping;
 using UnityEngine;
 using UnityEngine.UIElements;

@@ -70,13 +70,13 @@ namespace Game.Wallets.Impls
 
                 if (wallet == null)
                     continue;
-                var data = new Core.SaveSystem.WalletData
+                var data = new global::Core.SaveSystem.WalletData
                 {
                     owner = wallet.Id,
-                    currencies = new System.Collections.Generic.List<Core.SaveSystem.WalletCurrencyData>()
+                    currencies = new System.Collections.Generic.List<global::Core.SaveSystem.WalletCurrencyData>()
                 };
                 foreach (var currency in wallet.GetAll())
-                    data.currencies.Add(new Core.SaveSystem.WalletCurrencyData
+                    data.currencies.Add(new global::Core.SaveSystem.WalletCurrencyData
                         { currencyId = currency.Key, value = currency.Value });
                 _provider.Data.wallets.Add(data);
             }

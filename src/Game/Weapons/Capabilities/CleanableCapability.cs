@@ -1,7 +1,5 @@
 using UnityEngine;
 using Zenject;
-using Game.UI.Managers;
-using Db.World.Locations.Configs;
 using Game.Placeables;
 
 namespace Game.Weapons.Capabilities

@@ -1,15 +1,17 @@
 using UnityEngine;
 using Zenject;
 using Cysharp.Threading.Tasks;
-using Game.Managers.ResourceManager;
 using Game.Characters.Interfaces;
 using DG.Tweening;
+using Game.Characters;
+using Game.Quests.Signals;
 
 namespace Game.Weapons.Capabilities
 {
     public sealed class NpcMeleeTargetCapability : DestructibleCapability
     {
         [SerializeField] private bool disableOnDeath = true;
+        [Inject] private SignalBus _signalBus;
 
         /// <summary>
         /// Hides the base Awake rather than overriding it, so hit target and placeable lookup are
@@ -28,10 +30,12 @@ namespace Game.Weapons.Capabilities
         }
 
         /// <summary>
-        /// Skips persistence on death; with disableOnDeath off the NPC stays active at zero health.
+        /// Skips persistence on death and counts the kill for Kill objectives; with disableOnDeath
+        /// off the NPC stays active at zero health.
         /// </summary>
         protected override void OnDestroyed()
         {
+            _signalBus.Fire(new MonsterKilledSignal(GetComponent<ACharacterView>().Uid));
             if (disableOnDeath)
                 gameObject.SetActive(false);
         }

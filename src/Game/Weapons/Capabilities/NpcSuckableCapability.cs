@@ -3,14 +3,11 @@ using Zenject;
 using Cysharp.Threading.Tasks;
 using Unity.Behavior;
 using Game.AI.Extensions;
-using Game.Managers.ResourceManager;
 using Game.Characters.Interfaces;
 using Game.Audio;
 using Game.Characters;
 using DG.Tweening;
 using UnityEngine.AI;
-using Game.SFX;
-using Game.VFX;
 
 namespace Game.Weapons.Capabilities
 {

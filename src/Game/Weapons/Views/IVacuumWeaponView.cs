@@ -1,5 +1,4 @@
 using UnityEngine;
-using Game.Weapons.Models;
 
 namespace Game.Weapons.Views
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Zenject;
-using Game.Weapons.Interfaces;
 
 namespace Game.Weapons.Views
 {

@@ -1,12 +1,9 @@
-using Db.AI.Areas.Impls;
-using Game.AI.Areas;
 using Game.AI.Extensions;
 using Game.Characters.Interfaces;
 using ModestTree;
 using Unity.Behavior;
 using UnityEngine;
 using Action = Unity.Behavior.Action;
-using Log = Common.Debug.Log;
 using Object = UnityEngine.Object;
 
 namespace Game.AI.Behaviors.Actions

@@ -1,6 +1,5 @@
 using Db.AI.Areas;
 using Db.AI.Areas.Impls;
-using Game.AI.Areas;
 using Game.AI.Extensions;
 using Game.Characters.Interfaces;
 using ModestTree;
@@ -130,7 +129,7 @@ namespace Game.AI.Behaviors.Actions
                 return Status.Running;
             }
             // The flag is cleared only on arrival. A run that fails or is aborted leaves it set.
-            _residentController.SetIsUnderAttack(attack: false);
+            _residentController.SetIsUnderAttack(value: false);
             return Status.Success;
         }
 

@@ -1,4 +1,3 @@
-using Game.AI.Areas;
 using Game.AI.Extensions;
 using Game.Characters.Interfaces;
 using ModestTree;
@@ -28,7 +27,7 @@ namespace Game.AI.Behaviors.Actions
             // Run speed is walk speed scaled by speedMultiplier. For example, speed 2 with
             // multiplier 1.5 gives 3.
             var speed = settings.speed * settings.speedMultiplier;
-            residentController.SetBaseSpeed(newBaseSpeed: speed);
+            residentController.SetBaseSpeed(speed: speed);
             return Status.Success;
         }
     }

@@ -1,4 +1,3 @@
-using Game.AI.Areas;
 using Game.AI.Extensions;
 using Game.Characters.Interfaces;
 using ModestTree;
@@ -28,7 +27,7 @@ namespace Game.AI.Behaviors.Actions
             // No multiplier is applied here. After the run node has set 3 from 2 × 1.5, this sets
             // it back to 2.
             var speed = settings.speed;
-            residentController.SetBaseSpeed(newBaseSpeed: speed);
+            residentController.SetBaseSpeed(speed: speed);
             return Status.Success;
         }
     }

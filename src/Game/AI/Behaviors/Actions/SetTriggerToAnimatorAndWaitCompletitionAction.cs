@@ -1,5 +1,3 @@
-using Common.Debug;
-using Game.AI.Areas;
 using Game.AI.Extensions;
 using Game.Characters.Interfaces;
 using ModestTree;

@@ -4,7 +4,6 @@ using Unity.Behavior;
 using Unity.Properties;
 using UnityEngine;
 using UnityEngine.AI;
-using Common.Utils;
 using Game.AI.Extensions;
 using UnityEngine.Profiling;
 using Action = Unity.Behavior.Action;

@@ -1,6 +1,7 @@
 using System;
 using Game.AI.Extensions;
 using Unity.Behavior;
+using Unity.Properties;
 using UnityEngine;
 using UnityEngine.AI;
 using Action = Unity.Behavior.Action;

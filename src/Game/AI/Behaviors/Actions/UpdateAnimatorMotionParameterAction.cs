@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Unity.Behavior;
+using Unity.Properties;
 using Action = Unity.Behavior.Action;
 
 namespace Game.AI.Behaviors.Actions

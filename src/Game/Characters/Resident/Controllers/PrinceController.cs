@@ -2,7 +2,6 @@ using Db.AI.Residents.Impls;
 using Game.AI;
 using Game.Characters.Interfaces;
 using Game.Characters.Resident.Views;
-using Game.Weapons.Instances.OneHanded.Common;
 using UnityEngine;
 using UnityEngine.AI;
 using Zenject;

@@ -4,7 +4,6 @@ using Game.AI.Extensions;
 using Game.Characters.Interfaces;
 using Game.Characters.Resident.Views;
 using Game.Core.Interfaces;
-using Game.Weapons.Instances.OneHanded.Common;
 using UnityEngine;
 using UnityEngine.AI;
 using Zenject;

@@ -68,6 +68,8 @@ namespace Game.Interactables.Handlers.StationTypes
                 private DateTimeOffset _nextSpawnAllowedTime = DateTimeOffset.MinValue;
                 private bool _isTavernOpen;
                 private bool _isSpawnQueueProcessorRunning;
+                [Inject] private Game.Quests.Trackers.CleanObjectiveTracker _cleanObjectiveTracker;
+                [Inject] private Game.Inventory.Abstractions.ICurrencyInventoryService _currencyInventoryService;
 
                 public EStationType HandledStationType => EStationType.Order;
 
@@ -1067,11 +1069,11 @@ namespace Game.Interactables.Handlers.StationTypes
 			// Удаляем блюдо из инвентаря
 			var ownerUid = _playerHeldItemService.OwnerInventoryUid;
 			var slot = _playerHeldItemService.HeldSlotIndex;
-			// The item is removed from inventory only when both owner and slot are known; the held
-			// item is cleared either way.
+			// One dish leaves the inventory only when both owner and slot are known; the held item
+			// is cleared either way.
 			if (ownerUid.HasValue && slot.HasValue)
 			{
-				_inventoryService.RemoveItem(ownerUid.Value, slot.Value);
+				_currencyInventoryService.RemoveCurrency(ownerUid.Value, new CurrencyAmount(heldUid, 1));
 			}
 
 			_playerHeldItemService.ClearHeldItem();
@@ -1195,6 +1197,7 @@ namespace Game.Interactables.Handlers.StationTypes
 			Debug.Log($"[{nameof(OrderStationHandler)}] Завершение цикла станции {station.StationId}");
 			
 			_orderDomain.FinishCleaning(station);
+			_cleanObjectiveTracker.OnCleanupFinished(station.StationId);
 			SetStationInteractableState(station, false); // После уборки посуды интерактивность выключается
 			
 			_stationFacade.Save();

@@ -59,7 +59,7 @@ namespace Game.Interactables.Handlers.StationTypes
                 // With one candidate, no random draw is made. The int Random.Range upper bound is
                 // exclusive, so 3 candidates give 0 to 2.
                 var index = candidates.Length == 1 ? 0 : Random.Range(0, candidates.Length);
-                var targetPointId = teleport.targetPointIds[index];
+                var targetPointId = candidates[index].GetComponent<TeleportPoint>().PointId;
                 if (!_teleportService.TryTeleport(character, targetPointId, false))
                 {
                     Debug.LogWarning($"[{nameof(TeleportStationHandler)}] Не удалось телепортировать '{character.Type}' в '{targetPointId}'");

@@ -1,0 +1,37 @@
+// Stand-in for UnityEngine.MonoBehaviour (UnityEngine.CoreModule): script base with coroutines.
+using System.Collections;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool _started;
+        internal bool _startQueued;
+
+        public bool useGUILayout { get; set; } = true;
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null)
+            {
+                throw new System.NullReferenceException("routine is null");
+            }
+            if (_gameObject == null || !_gameObject.activeInHierarchy)
+            {
+                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
+                return null;
+            }
+            return Coroutines.Start(this, routine);
+        }
+
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Lifecycle.FindMethod(GetType(), methodName, 0)?.Invoke(this, null));
+
+        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine);
+
+        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
+
+        public void StopAllCoroutines() => Coroutines.StopAll(this);
+
+        public static void print(object message) => Debug.Log(message);
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for ModestTree.Log (Zenject's bundled ModestTree utilities).
+using System.Diagnostics;
+
+namespace ModestTree
+{
+    /// <summary>
+    /// Warn and Error go to UnityEngine.Debug; Info, Debug and Trace are compiled out unless the
+    /// caller defines ZEN_LOGGING, as in Zenject.
+    /// </summary>
+    public static class Log
+    {
+        [Conditional("ZEN_LOGGING")]
+        public static void Info(string message, params object[] args) => UnityEngine.Debug.Log(Format(message, args));
+
+        [Conditional("ZEN_LOGGING")]
+        public static void Debug(string message, params object[] args) => UnityEngine.Debug.Log(Format(message, args));
+
+        [Conditional("ZEN_LOGGING")]
+        public static void Trace(string message, params object[] args) => UnityEngine.Debug.Log(Format(message, args));
+
+        public static void Warn(string message, params object[] args) => UnityEngine.Debug.LogWarning(Format(message, args));
+
+        public static void Error(string message, params object[] args) => UnityEngine.Debug.LogError(Format(message, args));
+
+        private static string Format(string message, object[] args) => args == null || args.Length == 0 ? message : string.Format(message, args);
+    }
+}
