@@ -92,10 +92,12 @@ namespace Host
             switch (words[0])
             {
                 case "press":
-                    Hold(Key(words[1]), 1);
+                    Hold(1, Key(words[1]));
                     break;
                 case "hold":
-                    Hold(Key(words[1]), words.Count > 2 ? int.Parse(words[2]) : 1);
+                    // Several keys go down together: `hold LeftShift W 120` sprints forward.
+                    var counted = words.Count > 2 && int.TryParse(words[^1], out _);
+                    Hold(counted ? int.Parse(words[^1]) : 1, words.Skip(1).Take(words.Count - (counted ? 2 : 1)).Select(Key).ToArray());
                     break;
                 case "axis":
                     Input.SetAxis(words[1], float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
@@ -104,7 +106,7 @@ namespace Host
                     Frames(1);
                     break;
                 case "click":
-                    Hold(KeyCode.Mouse0 + (words.Count > 1 ? int.Parse(words[1]) : 0), 1);
+                    Hold(1, KeyCode.Mouse0 + (words.Count > 1 ? int.Parse(words[1]) : 0));
                     break;
                 case "scroll":
                     Input.SetScroll(new Vector2(0f, float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)));
@@ -162,7 +164,11 @@ namespace Host
                 target = interactable != null ? $"{hit.collider.gameObject.name} ({interactable.Name})" : hit.collider.gameObject.name;
             }
 
-            return $"position {Format(player.position)} rotation {Format(player.eulerAngles)} pitch {camera.transform.localEulerAngles.x:0.#} looking at {target}";
+            // Then each resident outside, a line each.
+            var residents = Object.FindObjectsByType<Game.Characters.Resident.NpcView>(FindObjectsSortMode.None)
+                .OrderBy(view => view.name)
+                .Select(view => $"{Environment.NewLine}{view.name} at {Format(view.transform.position)}");
+            return $"position {Format(player.position)} rotation {Format(player.eulerAngles)} pitch {camera.transform.localEulerAngles.x:0.#} looking at {target}" + string.Concat(residents);
         }
 
         public void Tap(string name)
@@ -253,11 +259,19 @@ namespace Host
             }
         }
 
-        private void Hold(KeyCode key, int frames)
+        private void Hold(int frames, params KeyCode[] keys)
         {
-            Input.SetKey(key, true);
+            foreach (var key in keys)
+            {
+                Input.SetKey(key, true);
+            }
+
             Frames(Math.Max(1, frames));
-            Input.SetKey(key, false);
+            foreach (var key in keys)
+            {
+                Input.SetKey(key, false);
+            }
+
             Frames(1);
         }
 

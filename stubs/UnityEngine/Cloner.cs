@@ -158,7 +158,8 @@ namespace UnityEngine
             return t.IsDefined(typeof(SerializableAttribute), false) || (t.IsValueType && t.Assembly == StubAssembly);
         }
 
-        // Copies what Unity serializes; stand-in components also copy their public settable properties (collider size ...).
+        // Copies what Unity serializes; stand-in components also copy their public settable properties (collider size ...)
+        // where the copy's value differs, so runtime state such as an agent's destination is not set on the copy.
         internal static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
             bool stubComponent = src is Component && src.GetType().Assembly == StubAssembly;
@@ -181,7 +182,11 @@ namespace UnityEngine
                     {
                         try
                         {
-                            p.SetValue(dst, CopyValue(p.GetValue(src), map));
+                            object value = CopyValue(p.GetValue(src), map);
+                            if (!Equals(value, p.GetValue(dst)))
+                            {
+                                p.SetValue(dst, value);
+                            }
                         }
                         catch (Exception)
                         {

@@ -272,6 +272,18 @@ namespace UnityEngine
             }
         }
 
+        // A collider disabled inside a trigger leaves it without OnTriggerExit; enabled again inside, it enters anew.
+        internal static void DropTriggers(Collider collider)
+        {
+            foreach ((Collider, Collider) pair in new List<(Collider, Collider)>(s_touching.Keys))
+            {
+                if (ReferenceEquals(pair.Item1, collider) || ReferenceEquals(pair.Item2, collider))
+                {
+                    s_touching.Remove(pair);
+                }
+            }
+        }
+
         private static (Collider, Collider) Key(Collider a, Collider b) => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
 
         private static void SendTrigger(Collider a, Collider b, string message)

@@ -235,6 +235,10 @@ namespace UnityEngine
                 return property;
             }
 
+            // A component is always a set of fields, even a Transform (a list of children to C#).
+            protected override JsonContract CreateContract(Type objectType) =>
+                typeof(Component).IsAssignableFrom(objectType) ? CreateObjectContract(objectType) : base.CreateContract(objectType);
+
             protected override JsonObjectContract CreateObjectContract(Type objectType)
             {
                 JsonObjectContract contract = base.CreateObjectContract(objectType);

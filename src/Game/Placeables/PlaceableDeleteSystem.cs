@@ -82,10 +82,10 @@ namespace Game.Placeables
 
             var placeableName = placeable.name;
 
-            if (IsPickupBlocked(placeable, out var _))
+            if (IsPickupBlocked(placeable, out var reason))
             {
                 ResetHold();
-                _interactHintController.Clear(HintSource);
+                _interactHintController.SetHint(placeableName, reason, HintPriority, HintSource);
                 return;
             }
 

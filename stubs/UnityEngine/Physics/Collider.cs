@@ -6,8 +6,22 @@ namespace UnityEngine;
 
 public class Collider : Component
 {
-    public bool enabled = true;
+    [SerializeField] private bool _enabled = true;
     public bool isTrigger;
+
+    /// <summary>Disabling drops the collider's trigger contacts without OnTriggerExit, as Unity does.</summary>
+    public bool enabled
+    {
+        get => _enabled;
+        set
+        {
+            if (!value)
+            {
+                EngineLoop.DropTriggers(this);
+            }
+            _enabled = value;
+        }
+    }
 
     public Rigidbody attachedRigidbody => gameObject != null ? gameObject.GetComponentInParent<Rigidbody>() : null;
 

@@ -98,7 +98,8 @@ namespace UnityEngine.UIElements
             Default.visualTree.Collect(changed, null, null);
             foreach (var element in changed)
             {
-                var box = element.layout;
+                // Laid out just above: reading element.layout would lay the whole panel out again.
+                var box = element._layout;
                 if (element.HasCallbacks(typeof(GeometryChangedEvent)) && !box.Equals(element._reportedGeometry))
                 {
                     using var evt = GeometryChangedEvent.GetPooled();

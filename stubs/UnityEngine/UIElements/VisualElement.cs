@@ -21,7 +21,7 @@ namespace UnityEngine.UIElements
         private ResolvedStyle _resolved;
         private VisualElementStyleSheetSet _styleSheets;
         private bool _enabledSelf = true;
-        private Rect _layout;
+        internal Rect _layout;
         private Rect _world;
         internal Rect _reportedGeometry;
         internal Panel _ownerPanel;     // set on a panel's visualTree only

@@ -4,18 +4,16 @@ using System.Diagnostics;
 namespace ModestTree
 {
     /// <summary>
-    /// Warn and Error go to UnityEngine.Debug; Info, Debug and Trace are compiled out unless the
-    /// caller defines ZEN_LOGGING, as in Zenject.
+    /// Info, Trace, Warn and Error go to UnityEngine.Debug, as in Zenject; Debug is compiled out
+    /// unless the caller defines ZEN_LOGGING.
     /// </summary>
     public static class Log
     {
-        [Conditional("ZEN_LOGGING")]
         public static void Info(string message, params object[] args) => UnityEngine.Debug.Log(Format(message, args));
 
         [Conditional("ZEN_LOGGING")]
         public static void Debug(string message, params object[] args) => UnityEngine.Debug.Log(Format(message, args));
 
-        [Conditional("ZEN_LOGGING")]
         public static void Trace(string message, params object[] args) => UnityEngine.Debug.Log(Format(message, args));
 
         public static void Warn(string message, params object[] args) => UnityEngine.Debug.LogWarning(Format(message, args));

@@ -51,16 +51,15 @@ namespace Game.UI.Shop
                 return;
             }
 
-            // Waits a frame because the root may not be attached to a panel yet during Start.
+            // The root may not be attached to a panel yet during Start; then it retries a frame
+            // later.
             StartCoroutine(InitializeAfterFrame());
         }
 
         private System.Collections.IEnumerator InitializeAfterFrame()
         {
-            // The controller's Show and Hide ignore roots without a panel, so initializing earlier
-            // would leave the window stuck.
-            yield return null;
-            
+            // The controller's Show and Hide ignore roots without a panel, so it is initialized
+            // only once the panel exists.
             if (_uiDocument == null || _controller == null)
                 yield break;
             
