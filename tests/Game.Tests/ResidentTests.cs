@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using Db.AI.Residents;
 using Game.Buffs;
 using Game.Buffs.Impls;
+using Game.Buffs.Interfaces;
 using Game.Characters.Resident;
 using Game.Core.Interfaces;
 using Game.Spawn;
@@ -142,21 +142,20 @@ namespace Game.Tests
         {
             using var play = new Play();
             var villager = play.Host.Scene.Container.ResolveAll<IBuffable>().Single(resident => resident.Go.name == "NPC_Villager");
-            var controller = (AResidentController<Characters.Resident.Views.VillagerView, Db.AI.Residents.Impls.VillagerData>)villager;
             var buffs = play.Host.Scene.Container.Resolve<BuffSystem>();
             var agent = Agent("NPC_Villager");
 
-            controller.SetBaseSpeed(10f);
+            villager.SetBaseSpeed(10f);
             Assert.Equal(4f, agent.speed);
 
             buffs.ApplyBuff(villager, new SlowSpeedBuff(0.5f));
             play.Do("60");
             Assert.Equal(2f, agent.speed);
 
-            controller.SetBaseSpeed(3f);
+            villager.SetBaseSpeed(3f);
             Assert.Equal(1.5f, agent.speed);
 
-            buffs.RemoveDebuff(villager, Game.Buffs.Interfaces.BuffType.SlowSpeed);
+            buffs.RemoveDebuff(villager, BuffType.SlowSpeed);
             Assert.Equal(3f, agent.speed);
         }
     }
