@@ -1,5 +1,4 @@
 // Stand-in for DOTween's static entry points DOTween and DOVirtual (DG.Tweening).
-using UnityEngine;
 
 namespace DG.Tweening
 {
@@ -10,9 +9,6 @@ namespace DG.Tweening
         public static Ease defaultEaseType = Ease.OutQuad;
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
-            Tweener.Create(getter, setter, endValue, duration, (a, b, p) => a + (b - a) * p);
-
-        public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) =>
             Tweener.Create(getter, setter, endValue, duration, (a, b, p) => a + (b - a) * p);
 
         public static Sequence Sequence()
@@ -29,20 +25,6 @@ namespace DG.Tweening
             foreach (var tween in TweenManager.Active)
             {
                 if (tween._active && Equals(tween._target, targetOrId))
-                {
-                    tween.Kill(complete);
-                    count++;
-                }
-            }
-            return count;
-        }
-
-        public static int KillAll(bool complete = false)
-        {
-            var count = 0;
-            foreach (var tween in TweenManager.Active)
-            {
-                if (tween._active)
                 {
                     tween.Kill(complete);
                     count++;

@@ -25,18 +25,6 @@ namespace DG.Tweening
             return t.SetLoops(loops);
         }
 
-        public static T SetDelay<T>(this T t, float delay) where T : Tween
-        {
-            t._delay = delay;
-            return t;
-        }
-
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
-        {
-            t._independentUpdate = isIndependentUpdate;
-            return t;
-        }
-
         public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween
         {
             t._updateType = updateType;
@@ -53,18 +41,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween
-        {
-            t._autoKill = autoKillOnCompletion;
-            return t;
-        }
-
-        public static T SetTarget<T>(this T t, object target) where T : Tween
-        {
-            t._target = target;
-            return t;
-        }
-
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             t._onComplete = action;
@@ -77,28 +53,10 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t._onUpdate = action;
-            return t;
-        }
-
-        public static Sequence Append(this Sequence s, Tween t)
-        {
-            s.InsertTween(s._duration, t);
-            return s;
-        }
-
         /// <summary>Starts together with the last tween or interval added.</summary>
         public static Sequence Join(this Sequence s, Tween t)
         {
             s.InsertTween(s.LastInsert, t);
-            return s;
-        }
-
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t)
-        {
-            s.InsertTween(atPosition, t);
             return s;
         }
 
@@ -107,43 +65,13 @@ namespace DG.Tweening
             s.AppendInterval(interval);
             return s;
         }
-
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
-        {
-            s.InsertCallback(s._duration, callback);
-            return s;
-        }
     }
 
     public static class TweenExtensions
     {
         public static void Kill(this Tween t, bool complete = false) => t?.Kill(complete);
 
-        public static void Complete(this Tween t) => t?.Complete();
-
         public static bool IsActive(this Tween t) => t != null && t._active;
-
-        public static bool IsPlaying(this Tween t) => t != null && t._active && t._playing;
-
-        public static T Play<T>(this T t) where T : Tween
-        {
-            if (t != null && t._active && !t._completed)
-            {
-                t._playing = true;
-            }
-            return t;
-        }
-
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            if (t != null)
-            {
-                t._playing = false;
-            }
-            return t;
-        }
-
-        public static void Restart(this Tween t, bool includeDelay = true) => t?.Restart(includeDelay);
     }
 
     public static class ShortcutExtensions
@@ -158,9 +86,6 @@ namespace DG.Tweening
 
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) =>
             Tweener.Create(() => target.localScale, x => target.localScale = x, endValue, duration, Lerp, target);
-
-        public static Tweener DOScale(this Transform target, float endValue, float duration) =>
-            target.DOScale(new Vector3(endValue, endValue, endValue), duration);
 
         public static Tweener DOMove(this Rigidbody target, Vector3 endValue, float duration, bool snapping = false) =>
             Tweener.Create(() => target.position, x => target.MovePosition(x), endValue, duration, Lerp, target);
@@ -209,7 +134,5 @@ namespace DG.Tweening
             sequence.InsertTween(0f, jump);
             return sequence;
         }
-
-        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
     }
 }

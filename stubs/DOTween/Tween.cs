@@ -132,22 +132,6 @@ namespace DG.Tweening
             OnKilled();
             _onKill?.Invoke();
         }
-
-        internal void Restart(bool includeDelay)
-        {
-            if (!_active)
-            {
-                return;
-            }
-            _elapsed = 0f;
-            _delayElapsed = includeDelay ? 0f : _delay;
-            _completed = false;
-            _playing = true;
-            if (_started)
-            {
-                Goto(0f);
-            }
-        }
     }
 
     public class Tweener : Tween
@@ -208,12 +192,6 @@ namespace DG.Tweening
             _entries.Add(new Entry { Start = at, Tween = tween });
             _lastInsert = at;
             _duration = Math.Max(_duration, at + tween._delay + tween.FullDuration);
-        }
-
-        internal void InsertCallback(float at, TweenCallback callback)
-        {
-            _entries.Add(new Entry { Start = at, Callback = callback });
-            _duration = Math.Max(_duration, at);
         }
 
         internal void AppendInterval(float interval)

@@ -32,16 +32,11 @@ namespace FMODUnity
         /// <summary>Stand-in: every event instance created, in order.</summary>
         public static readonly List<EventInstance> CreatedInstances = new List<EventInstance>();
 
-        public static bool HaveAllBanksLoaded => true;
-
         public static void PlayOneShot(EventReference eventReference, Vector3 position = default) =>
             PlayOneShot(eventReference.ToString(), position);
 
         public static void PlayOneShot(string path, Vector3 position = default) =>
             PlayedOneShots.Add(new OneShot(path, position));
-
-        public static void PlayOneShotAttached(EventReference eventReference, GameObject gameObject) =>
-            PlayOneShot(eventReference, gameObject != null ? gameObject.transform.position : default);
 
         public static EventInstance CreateInstance(EventReference eventReference) => CreateInstance(eventReference.ToString());
 
@@ -51,32 +46,11 @@ namespace FMODUnity
             CreatedInstances.Add(instance);
             return instance;
         }
-
-        public static void AttachInstanceToGameObject(EventInstance instance, GameObject gameObject, bool nonRigidbodyVelocity = false)
-        {
-            instance.Attach(gameObject);
-            if (gameObject != null)
-            {
-                instance.set3DAttributes(RuntimeUtils.To3DAttributes(gameObject));
-            }
-        }
-
-        public static void AttachInstanceToGameObject(EventInstance instance, Transform transform, bool nonRigidbodyVelocity = false) =>
-            AttachInstanceToGameObject(instance, transform != null ? transform.gameObject : null, nonRigidbodyVelocity);
-
-        public static void DetachInstanceFromGameObject(EventInstance instance) => instance.Attach(null);
     }
 
     public static class RuntimeUtils
     {
         public static VECTOR ToFMODVector(this Vector3 vector) => new VECTOR { x = vector.x, y = vector.y, z = vector.z };
-
-        public static ATTRIBUTES_3D To3DAttributes(this Vector3 position) => new ATTRIBUTES_3D
-        {
-            position = position.ToFMODVector(),
-            forward = Vector3.forward.ToFMODVector(),
-            up = Vector3.up.ToFMODVector()
-        };
 
         public static ATTRIBUTES_3D To3DAttributes(this Transform transform) => new ATTRIBUTES_3D
         {

@@ -6,11 +6,8 @@ namespace FMOD
     public enum RESULT
     {
         OK,
-        ERR_BADCOMMAND,
         ERR_EVENT_NOTFOUND,
-        ERR_INVALID_HANDLE,
-        ERR_INVALID_PARAM,
-        ERR_NOTREADY
+        ERR_INVALID_HANDLE
     }
 
     [Serializable]
@@ -21,15 +18,6 @@ namespace FMOD
         public int Data3;
         public int Data4;
 
-        public GUID(Guid guid)
-        {
-            byte[] bytes = guid.ToByteArray();
-            Data1 = BitConverter.ToInt32(bytes, 0);
-            Data2 = BitConverter.ToInt32(bytes, 4);
-            Data3 = BitConverter.ToInt32(bytes, 8);
-            Data4 = BitConverter.ToInt32(bytes, 12);
-        }
-
         public bool IsNull => Data1 == 0 && Data2 == 0 && Data3 == 0 && Data4 == 0;
 
         public bool Equals(GUID other) => Data1 == other.Data1 && Data2 == other.Data2 && Data3 == other.Data3 && Data4 == other.Data4;
@@ -37,10 +25,6 @@ namespace FMOD
         public override bool Equals(object obj) => obj is GUID other && Equals(other);
 
         public override int GetHashCode() => HashCode.Combine(Data1, Data2, Data3, Data4);
-
-        public static bool operator ==(GUID a, GUID b) => a.Equals(b);
-
-        public static bool operator !=(GUID a, GUID b) => !a.Equals(b);
 
         public override string ToString()
         {
@@ -65,7 +49,6 @@ namespace FMOD
     public struct ATTRIBUTES_3D
     {
         public VECTOR position;
-        public VECTOR velocity;
         public VECTOR forward;
         public VECTOR up;
     }

@@ -7,16 +7,12 @@ namespace FMOD.Studio
     public enum PLAYBACK_STATE
     {
         PLAYING,
-        SUSTAINING,
-        STOPPED,
-        STARTING,
-        STOPPING
+        STOPPED
     }
 
     public enum STOP_MODE
     {
-        ALLOWFADEOUT,
-        IMMEDIATE
+        ALLOWFADEOUT
     }
 
     /// <summary>A handle: default(EventInstance) and a released one are not valid.</summary>
@@ -31,9 +27,6 @@ namespace FMOD.Studio
 
         /// <summary>Stand-in: the event path the instance was made from.</summary>
         public string Path => _state?.Path;
-
-        /// <summary>Stand-in: the GameObject it was attached to by RuntimeManager, if any.</summary>
-        public object AttachedTo => _state?.AttachedTo;
 
         public bool isValid() => _state != null && !_state.Released;
 
@@ -67,30 +60,6 @@ namespace FMOD.Studio
 
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => Do(s => s.Attributes = attributes);
 
-        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
-        {
-            attributes = isValid() ? _state.Attributes : default;
-            return Result;
-        }
-
-        public RESULT setVolume(float volume) => Do(s => s.Volume = volume);
-
-        public RESULT getVolume(out float volume)
-        {
-            volume = isValid() ? _state.Volume : 0f;
-            return Result;
-        }
-
-        public RESULT setPaused(bool paused) => Do(s => s.Paused = paused);
-
-        public RESULT getPaused(out bool paused)
-        {
-            paused = isValid() && _state.Paused;
-            return Result;
-        }
-
-        internal void Attach(object target) => Do(s => s.AttachedTo = target);
-
         private RESULT Result => isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
 
         private RESULT Do(System.Action<State> action)
@@ -107,9 +76,6 @@ namespace FMOD.Studio
         {
             public string Path;
             public bool Released;
-            public bool Paused;
-            public float Volume = 1f;
-            public object AttachedTo;
             public PLAYBACK_STATE Playback = PLAYBACK_STATE.STOPPED;
             public ATTRIBUTES_3D Attributes;
             public readonly Dictionary<string, float> Parameters = new Dictionary<string, float>();

@@ -40,11 +40,6 @@ namespace UniRx
         {
         }
 
-        public CompositeDisposable(params IDisposable[] disposables)
-        {
-            _items.AddRange(disposables);
-        }
-
         public bool IsDisposed { get; private set; }
 
         public int Count => _items.Count;
@@ -110,12 +105,6 @@ namespace UniRx
         {
             container.Add(disposable);
             return disposable;
-        }
-
-        /// <summary>Disposes when the GameObject is destroyed (found destroyed on the player loop).</summary>
-        public static T AddTo<T>(this T disposable, GameObject gameObject) where T : IDisposable
-        {
-            return AddToObject(disposable, gameObject);
         }
 
         public static T AddTo<T>(this T disposable, Component gameObjectComponent) where T : IDisposable

@@ -1,4 +1,4 @@
-// Stand-in for UniRx's Observable factories, operators and Subscribe extensions (UniRx).
+// Stand-in for UniRx's Observable factories and Subscribe extension (UniRx).
 using System;
 
 namespace UniRx
@@ -14,65 +14,6 @@ namespace UniRx
             observer.OnCompleted();
             return Disposable.Empty;
         });
-
-        public static IObservable<T> Take<T>(this IObservable<T> source, int count)
-        {
-            if (count < 0)
-            {
-                throw new ArgumentOutOfRangeException(nameof(count));
-            }
-            return Create<T>(observer =>
-            {
-                if (count == 0)
-                {
-                    observer.OnCompleted();
-                    return Disposable.Empty;
-                }
-                var remaining = count;
-                var done = false;
-                IDisposable upstream = null;
-                upstream = source.Subscribe(new AnonymousObserver<T>(
-                    value =>
-                    {
-                        if (done)
-                        {
-                            return;
-                        }
-                        observer.OnNext(value);
-                        if (--remaining == 0)
-                        {
-                            done = true;
-                            observer.OnCompleted();
-                            upstream?.Dispose();
-                        }
-                    },
-                    error =>
-                    {
-                        if (!done)
-                        {
-                            done = true;
-                            observer.OnError(error);
-                        }
-                    },
-                    () =>
-                    {
-                        if (!done)
-                        {
-                            done = true;
-                            observer.OnCompleted();
-                        }
-                    }));
-                if (done)
-                {
-                    upstream.Dispose();
-                }
-                return Disposable.Create(() =>
-                {
-                    done = true;
-                    upstream.Dispose();
-                });
-            });
-        }
 
         private sealed class AnonymousObservable<T> : IObservable<T>
         {
@@ -112,14 +53,6 @@ namespace UniRx
         // As in UniRx, an error with no handler is rethrown to whoever pushed it.
         private static readonly Action<Exception> Throw = e => System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e).Throw();
 
-        public static IDisposable Subscribe<T>(this IObservable<T> source) => source.Subscribe(new AnonymousObserver<T>(null, Throw, null));
-
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => source.Subscribe(new AnonymousObserver<T>(onNext, Throw, null));
-
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) => source.Subscribe(new AnonymousObserver<T>(onNext, onError, null));
-
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted) => source.Subscribe(new AnonymousObserver<T>(onNext, Throw, onCompleted));
-
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) => source.Subscribe(new AnonymousObserver<T>(onNext, onError, onCompleted));
     }
 }

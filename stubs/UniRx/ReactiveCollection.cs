@@ -1,6 +1,5 @@
 // Stand-in for UniRx's ReactiveCollection<T> and its change events (UniRx).
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 namespace UniRx
@@ -35,66 +34,16 @@ namespace UniRx
         public override string ToString() => $"Index:{Index} Value:{Value}";
     }
 
-    public readonly struct CollectionReplaceEvent<T>
-    {
-        public CollectionReplaceEvent(int index, T oldValue, T newValue)
-        {
-            Index = index;
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public int Index { get; }
-
-        public T OldValue { get; }
-
-        public T NewValue { get; }
-    }
-
-    public readonly struct CollectionMoveEvent<T>
-    {
-        public CollectionMoveEvent(int oldIndex, int newIndex, T value)
-        {
-            OldIndex = oldIndex;
-            NewIndex = newIndex;
-            Value = value;
-        }
-
-        public int OldIndex { get; }
-
-        public int NewIndex { get; }
-
-        public T Value { get; }
-    }
-
     [Serializable]
     public class ReactiveCollection<T> : Collection<T>, IDisposable
     {
         private Subject<CollectionAddEvent<T>> _add;
         private Subject<CollectionRemoveEvent<T>> _remove;
-        private Subject<CollectionReplaceEvent<T>> _replace;
-        private Subject<CollectionMoveEvent<T>> _move;
         private Subject<Unit> _reset;
         private Subject<int> _countChanged;
 
         public ReactiveCollection()
         {
-        }
-
-        public ReactiveCollection(IEnumerable<T> collection)
-        {
-            foreach (var item in collection)
-            {
-                Items.Add(item);
-            }
-        }
-
-        public void Move(int oldIndex, int newIndex)
-        {
-            var item = this[oldIndex];
-            base.RemoveItem(oldIndex);
-            base.InsertItem(newIndex, item);
-            _move?.OnNext(new CollectionMoveEvent<T>(oldIndex, newIndex, item));
         }
 
         protected override void InsertItem(int index, T item)
@@ -112,13 +61,6 @@ namespace UniRx
             _countChanged?.OnNext(Count);
         }
 
-        protected override void SetItem(int index, T item)
-        {
-            var old = this[index];
-            base.SetItem(index, item);
-            _replace?.OnNext(new CollectionReplaceEvent<T>(index, old, item));
-        }
-
         /// <summary>Raises a reset, and a count change when there were items.</summary>
         protected override void ClearItems()
         {
@@ -134,10 +76,6 @@ namespace UniRx
         public IObservable<CollectionAddEvent<T>> ObserveAdd() => _add ??= new Subject<CollectionAddEvent<T>>();
 
         public IObservable<CollectionRemoveEvent<T>> ObserveRemove() => _remove ??= new Subject<CollectionRemoveEvent<T>>();
-
-        public IObservable<CollectionReplaceEvent<T>> ObserveReplace() => _replace ??= new Subject<CollectionReplaceEvent<T>>();
-
-        public IObservable<CollectionMoveEvent<T>> ObserveMove() => _move ??= new Subject<CollectionMoveEvent<T>>();
 
         public IObservable<Unit> ObserveReset() => _reset ??= new Subject<Unit>();
 
@@ -159,8 +97,6 @@ namespace UniRx
         {
             _add?.OnCompleted();
             _remove?.OnCompleted();
-            _replace?.OnCompleted();
-            _move?.OnCompleted();
             _reset?.OnCompleted();
             _countChanged?.OnCompleted();
         }

@@ -8,8 +8,6 @@ namespace UniRx
         private readonly Subject<T> _trigger = new Subject<T>();
         private readonly ReactiveProperty<bool> _canExecute = new ReactiveProperty<bool>(true);
 
-        public IReadOnlyReactiveProperty<bool> CanExecute => _canExecute;
-
         public bool IsDisposed { get; private set; }
 
         public bool Execute(T parameter)

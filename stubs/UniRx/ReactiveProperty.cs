@@ -7,8 +7,6 @@ namespace UniRx
     public interface IReadOnlyReactiveProperty<T> : IObservable<T>
     {
         T Value { get; }
-
-        bool HasValue { get; }
     }
 
     public interface IReactiveProperty<T> : IReadOnlyReactiveProperty<T>
@@ -34,8 +32,6 @@ namespace UniRx
         {
             _value = initialValue;
         }
-
-        public bool HasValue => true;
 
         public T Value
         {

@@ -14,8 +14,6 @@ namespace UniRx
         private bool _stopped;
         private Exception _error;
 
-        public bool HasObservers => _observers.Count > 0;
-
         public void OnNext(T value)
         {
             if (_stopped)

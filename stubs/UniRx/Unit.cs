@@ -15,9 +15,5 @@ namespace UniRx
         public override int GetHashCode() => 0;
 
         public override string ToString() => "()";
-
-        public static bool operator ==(Unit a, Unit b) => true;
-
-        public static bool operator !=(Unit a, Unit b) => false;
     }
 }

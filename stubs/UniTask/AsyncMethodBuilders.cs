@@ -1,4 +1,4 @@
-// Stand-in for UniTask's async method builders (Cysharp.Threading.Tasks.CompilerServices), so async UniTask/UniTask<T>/UniTaskVoid methods compile and run.
+// Stand-in for UniTask's async method builders (Cysharp.Threading.Tasks.CompilerServices), so async UniTask/UniTaskVoid methods compile and run.
 using System;
 using System.Runtime.CompilerServices;
 using Cysharp.Threading.Tasks.Internal;
@@ -77,80 +77,6 @@ namespace Cysharp.Threading.Tasks.CompilerServices
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
         {
             _source ??= new UniTaskSource();
-            StateMachineBox<TStateMachine>.Prepare(ref _run, ref stateMachine);
-            awaiter.UnsafeOnCompleted(_run);
-        }
-    }
-
-    public struct AsyncUniTaskMethodBuilder<T>
-    {
-        private UniTaskSource<T> _source;
-        private Exception _exception;
-        private T _result;
-        private Action _run;
-
-        public static AsyncUniTaskMethodBuilder<T> Create() => default;
-
-        public UniTask<T> Task
-        {
-            get
-            {
-                if (_source != null)
-                {
-                    return new UniTask<T>(_source);
-                }
-                if (_exception == null)
-                {
-                    return new UniTask<T>(_result);
-                }
-                var failed = new UniTaskSource<T>();
-                failed.TrySetException(_exception);
-                return new UniTask<T>(failed);
-            }
-        }
-
-        public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine => stateMachine.MoveNext();
-
-        public void SetStateMachine(IAsyncStateMachine stateMachine)
-        {
-        }
-
-        public void SetResult(T result)
-        {
-            if (_source != null)
-            {
-                _source.TrySetResult(result);
-            }
-            else
-            {
-                _result = result;
-            }
-        }
-
-        public void SetException(Exception exception)
-        {
-            if (_source != null)
-            {
-                _source.TrySetException(exception);
-            }
-            else
-            {
-                _exception = exception;
-            }
-        }
-
-        public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
-            where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
-        {
-            _source ??= new UniTaskSource<T>();
-            StateMachineBox<TStateMachine>.Prepare(ref _run, ref stateMachine);
-            awaiter.OnCompleted(_run);
-        }
-
-        public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
-            where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
-        {
-            _source ??= new UniTaskSource<T>();
             StateMachineBox<TStateMachine>.Prepare(ref _run, ref stateMachine);
             awaiter.UnsafeOnCompleted(_run);
         }

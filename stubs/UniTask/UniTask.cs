@@ -29,11 +29,7 @@ namespace Cysharp.Threading.Tasks
 
         public static UniTask CompletedTask => default;
 
-        public UniTaskStatus Status => _source?.Status ?? UniTaskStatus.Succeeded;
-
         public Awaiter GetAwaiter() => new Awaiter(_source);
-
-        public static UniTask<T> FromResult<T>(T value) => new UniTask<T>(value);
 
         public static UniTask FromException(Exception exception)
         {
@@ -52,27 +48,9 @@ namespace Cysharp.Threading.Tasks
         /// <summary>Resumes on the next run of the timing (the next frame for Update).</summary>
         public static UniTask Yield() => Yield(PlayerLoopTiming.Update, default);
 
-        public static UniTask Yield(PlayerLoopTiming timing) => Yield(timing, default);
-
-        public static UniTask Yield(CancellationToken cancellationToken) => Yield(PlayerLoopTiming.Update, cancellationToken);
-
         public static UniTask Yield(PlayerLoopTiming timing, CancellationToken cancellationToken)
         {
             return Schedule(timing, cancellationToken, () => true);
-        }
-
-        public static UniTask NextFrame(PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
-        {
-            var frame = Time.frameCount;
-            return Schedule(timing, cancellationToken, () => Time.frameCount != frame);
-        }
-
-        public static UniTask NextFrame(CancellationToken cancellationToken) => NextFrame(PlayerLoopTiming.Update, cancellationToken);
-
-        public static UniTask DelayFrame(int delayFrameCount, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
-        {
-            var target = Time.frameCount + delayFrameCount;
-            return Schedule(delayTiming, cancellationToken, () => Time.frameCount >= target);
         }
 
         public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default, bool cancelImmediately = false)
@@ -90,16 +68,6 @@ namespace Cysharp.Threading.Tasks
                 elapsed += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
                 return elapsed >= seconds;
             }, cancelImmediately);
-        }
-
-        public static UniTask WaitUntil(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
-        {
-            return Schedule(timing, cancellationToken, predicate);
-        }
-
-        public static UniTask WaitWhile(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
-        {
-            return Schedule(timing, cancellationToken, () => !predicate());
         }
 
         /// <summary>Checks done once per run of the timing; cancellation is seen on the same runs.</summary>
@@ -163,55 +131,6 @@ namespace Cysharp.Threading.Tasks
         }
     }
 
-    [AsyncMethodBuilder(typeof(AsyncUniTaskMethodBuilder<>))]
-    public readonly struct UniTask<T>
-    {
-        private readonly UniTaskSource<T> _source;
-        private readonly T _result;
-
-        public UniTask(T result)
-        {
-            _source = null;
-            _result = result;
-        }
-
-        internal UniTask(UniTaskSource<T> source)
-        {
-            _source = source;
-            _result = default;
-        }
-
-        public UniTaskStatus Status => _source?.Status ?? UniTaskStatus.Succeeded;
-
-        public Awaiter GetAwaiter() => new Awaiter(this);
-
-        public readonly struct Awaiter : ICriticalNotifyCompletion
-        {
-            private readonly UniTask<T> _task;
-
-            internal Awaiter(UniTask<T> task)
-            {
-                _task = task;
-            }
-
-            public bool IsCompleted => _task._source == null || _task._source.Status != UniTaskStatus.Pending;
-
-            public T GetResult()
-            {
-                if (_task._source == null)
-                {
-                    return _task._result;
-                }
-                _task._source.ThrowIfFailed();
-                return _task._source.Result;
-            }
-
-            public void OnCompleted(Action continuation) => _task._source.OnCompleted(continuation);
-
-            public void UnsafeOnCompleted(Action continuation) => _task._source.OnCompleted(continuation);
-        }
-    }
-
     /// <summary>Return type of fire-and-forget async methods; their exceptions are logged, cancellation ignored.</summary>
     [AsyncMethodBuilder(typeof(AsyncUniTaskVoidMethodBuilder))]
     public readonly struct UniTaskVoid
@@ -219,48 +138,6 @@ namespace Cysharp.Threading.Tasks
         public void Forget()
         {
         }
-    }
-
-    public static class UniTaskExtensions
-    {
-        /// <summary>Runs the task without awaiting; a failure other than cancellation is logged.</summary>
-        public static void Forget(this UniTask task)
-        {
-            var awaiter = task.GetAwaiter();
-            if (awaiter.IsCompleted)
-            {
-                Report(awaiter.GetResult);
-                return;
-            }
-            awaiter.OnCompleted(() => Report(awaiter.GetResult));
-        }
-
-        public static void Forget<T>(this UniTask<T> task)
-        {
-            var awaiter = task.GetAwaiter();
-            if (awaiter.IsCompleted)
-            {
-                Report(() => awaiter.GetResult());
-                return;
-            }
-            awaiter.OnCompleted(() => Report(() => awaiter.GetResult()));
-        }
-
-        private static void Report(Action getResult)
-        {
-            try
-            {
-                getResult();
-            }
-            catch (Exception e)
-            {
-                UniTaskSource.PublishUnobserved(e);
-            }
-        }
-
-        public static CancellationToken GetCancellationTokenOnDestroy(this GameObject gameObject) => DestroyWatcher.GetToken(gameObject);
-
-        public static CancellationToken GetCancellationTokenOnDestroy(this Component component) => DestroyWatcher.GetToken(component);
     }
 }
 
@@ -318,21 +195,6 @@ namespace Cysharp.Threading.Tasks.Internal
                 return;
             }
             Debug.LogException(exception);
-        }
-    }
-
-    internal sealed class UniTaskSource<T> : UniTaskSource
-    {
-        public T Result { get; private set; }
-
-        public bool TrySetResult(T result)
-        {
-            if (Status != UniTaskStatus.Pending)
-            {
-                return false;
-            }
-            Result = result;
-            return TrySetResult();
         }
     }
 }

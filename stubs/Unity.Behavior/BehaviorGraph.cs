@@ -8,14 +8,10 @@
 //   graph.RepeatRoot = false;                                               // run the root once (default: repeat)
 //   agent.Graph = graph;                                                    // agent: BehaviorGraphAgent
 //   agent.SetVariableValue("Speed", 5f); agent.BlackboardReference.AddVariable("Late", 1);
-// Composites and helpers (Composites.cs): SequenceNode(params Node[]), SelectorNode(params Node[]),
-//   ParallelNode(ParallelMode, params Node[]), RepeatNode(Node child, int count = -1),
-//   ConditionNode(Condition, Node child = null, Node elseChild = null),
-//   ConditionNode(IEnumerable<Condition>, bool requireAll, Node child = null, Node elseChild = null),
-//   AbortIfNode(Node child, params Condition[]), RestartIfNode(Node child, params Condition[]),
-//   WaitUntilNode(params Condition[]), WaitNode(float seconds), WaitNode(BlackboardVariable<float>),
-//   InverterNode(Node), SucceederNode(Node), VariableCondition<T>(string name, T value, ConditionOperator op = Equal),
-//   SetVariableAction<T>(string name, T value).
+// Composites and helpers (Composites.cs): SequenceNode(params Node[]), ParallelNode(ParallelMode, params Node[]),
+//   RepeatNode(Node child, int count = -1), AbortIfNode(Node child, params Condition[]),
+//   WaitUntilNode(params Condition[]), WaitNode(BlackboardVariable<float>),
+//   VariableCondition<T>(string name, T value, ConditionOperator op = Equal), SetVariableAction<T>(string name, T value).
 // Linking: each agent runs its own copy of the graph's tree and blackboard (made when the agent wakes, or when
 //   its blackboard is first asked for). Every BlackboardVariable field of every node and condition (public or
 //   private, single or in an array/list) is pointed at the blackboard variable of its Name, or of the field's

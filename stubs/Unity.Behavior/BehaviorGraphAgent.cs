@@ -65,41 +65,6 @@ namespace Unity.Behavior
             }
         }
 
-        /// <summary>Ends the running nodes and begins the graph again; the blackboard keeps its values.</summary>
-        public void Restart()
-        {
-            End();
-            Start();
-        }
-
-        /// <summary>Ends the running nodes; the graph stays stopped until Start or Restart.</summary>
-        public void End()
-        {
-            _wantsRun = false;
-            if (_instance != null && _instance.Owner == this)
-            {
-                _instance.End();
-            }
-        }
-
-        public bool GetVariable(string variableName, out BlackboardVariable variable)
-        {
-            variable = null;
-            return BlackboardReference?.GetVariable(variableName, out variable) ?? false;
-        }
-
-        public bool GetVariable<T>(string variableName, out BlackboardVariable<T> variable)
-        {
-            variable = null;
-            return BlackboardReference?.GetVariable(variableName, out variable) ?? false;
-        }
-
-        public bool GetVariableValue<T>(string variableName, out T value)
-        {
-            value = default;
-            return BlackboardReference?.GetVariableValue(variableName, out value) ?? false;
-        }
-
         public bool SetVariableValue<T>(string variableName, T value) => BlackboardReference?.SetVariableValue(variableName, value) ?? false;
 
         private void Awake()

@@ -17,10 +17,6 @@ namespace Unity.Behavior
     {
         private readonly System.Action _onAdded;
 
-        public BlackboardReference(Blackboard blackboard) : this(blackboard, null)
-        {
-        }
-
         internal BlackboardReference(Blackboard blackboard, System.Action onAdded)
         {
             Blackboard = blackboard;
@@ -29,29 +25,11 @@ namespace Unity.Behavior
 
         public Blackboard Blackboard { get; }
 
-        public bool GetVariable(string name, out BlackboardVariable variable)
-        {
-            variable = Blackboard.Find(name);
-            return variable != null;
-        }
-
         /// <summary>True only when a variable of that name has exactly the type T.</summary>
         public bool GetVariable<T>(string name, out BlackboardVariable<T> variable)
         {
             variable = Blackboard.Find(name) as BlackboardVariable<T>;
             return variable != null;
-        }
-
-        public bool GetVariableValue<T>(string name, out T value)
-        {
-            value = default;
-            BlackboardVariable variable = Blackboard.Find(name);
-            if (variable == null || !BlackboardVariable.TryCast(variable.ObjectValue, typeof(T), out object v))
-            {
-                return false;
-            }
-            value = v == null ? default : (T)v;
-            return true;
         }
 
         /// <summary>False when no variable has that name or the value can't be given to its type.</summary>

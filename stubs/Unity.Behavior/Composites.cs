@@ -1,6 +1,5 @@
-// Stand-in for Unity.Behavior's built-in nodes (com.unity.behavior): Sequence, Try In Order (selector),
-// Run In Parallel, Repeat, Conditional Guard/Branch, Abort If, Restart If, Wait, Wait Until, Inverter,
-// Succeeder, Variable Comparison and Set Variable. Names and constructors are the stand-in's, for hosts
+// Stand-in for Unity.Behavior's built-in nodes (com.unity.behavior): Sequence, Run In Parallel, Repeat,
+// Abort If, Wait, Wait Until, Variable Comparison and Set Variable. Names and constructors are the stand-in's, for hosts
 // that build graphs in code (see BehaviorGraph.cs).
 using System;
 using System.Collections.Generic;
@@ -39,39 +38,6 @@ namespace Unity.Behavior
                 _index++;
             }
             return Status.Success;
-        }
-    }
-
-    /// <summary>Runs its children in order until one succeeds (Success) or all fail (Failure).</summary>
-    [Serializable]
-    public class SelectorNode : Composite
-    {
-        [NonSerialized] private int _index;
-
-        public SelectorNode(params Node[] children) => Children.AddRange(children);
-
-        protected override Status OnStart()
-        {
-            _index = 0;
-            return OnUpdate();
-        }
-
-        protected override Status OnUpdate()
-        {
-            while (_index < Children.Count)
-            {
-                Status status = TickNode(Children[_index]);
-                if (status == Status.Success)
-                {
-                    return Status.Success;
-                }
-                if (status != Status.Failure)
-                {
-                    return Status.Running;
-                }
-                _index++;
-            }
-            return Status.Failure;
         }
     }
 
@@ -170,54 +136,9 @@ namespace Unity.Behavior
         }
     }
 
-    /// <summary>
-    /// Conditional guard / branch: evaluates its conditions when entered (all of them, or any when RequireAll
-    /// is false). True runs TrueChild (no child: Success); false runs FalseChild (no child: Failure).
-    /// </summary>
-    [Serializable]
-    public class ConditionNode : Node
+    /// <summary>Evaluates a node's conditions: all of them, or any when requireAll is false.</summary>
+    internal static class ConditionEvaluator
     {
-        public List<Condition> Conditions = new List<Condition>();
-        public bool RequireAll = true;
-        public Node TrueChild;
-        public Node FalseChild;
-        [NonSerialized] private Node _branch;
-
-        public ConditionNode(Condition condition, Node child = null, Node elseChild = null)
-            : this(new[] { condition }, true, child, elseChild)
-        {
-        }
-
-        public ConditionNode(IEnumerable<Condition> conditions, bool requireAll, Node child = null, Node elseChild = null)
-        {
-            Conditions.AddRange(conditions);
-            RequireAll = requireAll;
-            TrueChild = child;
-            FalseChild = elseChild;
-        }
-
-        protected override Status OnStart()
-        {
-            Conditions.ForEach(c => c.OnStart());
-            bool result;
-            try
-            {
-                result = Evaluate(Conditions, RequireAll);
-            }
-            finally
-            {
-                Conditions.ForEach(c => c.OnEnd());
-            }
-            _branch = result ? TrueChild : FalseChild;
-            return _branch == null ? (result ? Status.Success : Status.Failure) : OnUpdate();
-        }
-
-        protected override Status OnUpdate()
-        {
-            Status status = TickNode(_branch);
-            return IsDone(status) ? status : Status.Running;
-        }
-
         internal static bool Evaluate(List<Condition> conditions, bool requireAll) =>
             requireAll ? conditions.All(c => c.IsTrue()) : conditions.Any(c => c.IsTrue());
     }
@@ -243,42 +164,9 @@ namespace Unity.Behavior
 
         protected override Status OnUpdate()
         {
-            if (ConditionNode.Evaluate(Conditions, RequireAll))
+            if (ConditionEvaluator.Evaluate(Conditions, RequireAll))
             {
                 return Status.Failure;
-            }
-            Status status = TickNode(Child);
-            return IsDone(status) ? status : Status.Running;
-        }
-
-        protected override void OnEnd() => Conditions.ForEach(c => c.OnEnd());
-    }
-
-    /// <summary>Runs its child; on a frame when its conditions hold, ends the child and starts it again.</summary>
-    [Serializable]
-    public class RestartIfNode : Modifier
-    {
-        public List<Condition> Conditions = new List<Condition>();
-        public bool RequireAll = true;
-
-        public RestartIfNode(Node child, params Condition[] conditions)
-        {
-            Child = child;
-            Conditions.AddRange(conditions);
-        }
-
-        protected override Status OnStart()
-        {
-            Conditions.ForEach(c => c.OnStart());
-            Status status = TickNode(Child);
-            return IsDone(status) ? status : Status.Running;
-        }
-
-        protected override Status OnUpdate()
-        {
-            if (ConditionNode.Evaluate(Conditions, RequireAll))
-            {
-                EndNode(Child);
             }
             Status status = TickNode(Child);
             return IsDone(status) ? status : Status.Running;
@@ -302,7 +190,7 @@ namespace Unity.Behavior
             return OnUpdate();
         }
 
-        protected override Status OnUpdate() => ConditionNode.Evaluate(Conditions, RequireAll) ? Status.Success : Status.Running;
+        protected override Status OnUpdate() => ConditionEvaluator.Evaluate(Conditions, RequireAll) ? Status.Success : Status.Running;
 
         protected override void OnEnd() => Conditions.ForEach(c => c.OnEnd());
     }
@@ -313,8 +201,6 @@ namespace Unity.Behavior
     {
         public BlackboardVariable<float> Duration;
         [NonSerialized] private float _elapsed;
-
-        public WaitNode(float seconds) => Duration = BlackboardVariable.Local(seconds);
 
         public WaitNode(BlackboardVariable<float> duration) => Duration = duration;
 
@@ -331,40 +217,13 @@ namespace Unity.Behavior
         }
     }
 
-    /// <summary>Runs its child and swaps Success and Failure.</summary>
-    [Serializable]
-    public class InverterNode : Modifier
-    {
-        public InverterNode(Node child) => Child = child;
-
-        protected override Status OnStart() => OnUpdate();
-
-        protected override Status OnUpdate()
-        {
-            Status status = TickNode(Child);
-            return status == Status.Success ? Status.Failure : status == Status.Failure ? Status.Success : Status.Running;
-        }
-    }
-
-    /// <summary>Runs its child and succeeds when it ends, whatever its result.</summary>
-    [Serializable]
-    public class SucceederNode : Modifier
-    {
-        public SucceederNode(Node child) => Child = child;
-
-        protected override Status OnStart() => OnUpdate();
-
-        protected override Status OnUpdate() => IsDone(TickNode(Child)) ? Status.Success : Status.Running;
-    }
-
     public enum ConditionOperator
     {
         Equal,
         NotEqual,
         Greater,
         Lower,
-        GreaterOrEqual,
-        LowerOrEqual
+        GreaterOrEqual
     }
 
     /// <summary>Compares a blackboard variable (linked by name) with a value.</summary>

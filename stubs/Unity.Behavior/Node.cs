@@ -60,9 +60,6 @@ namespace Unity.Behavior
         /// <summary>Stand-in: starts the node if it is not active, else updates it; returns its status.</summary>
         protected static Status TickNode(Node node) => node.Execute();
 
-        /// <summary>Stand-in: ends an active node (and its active children) at once.</summary>
-        protected static void EndNode(Node node) => node.Abort();
-
         protected static bool IsDone(Status status) => status == Status.Success || status == Status.Failure;
 
         internal Status Execute()

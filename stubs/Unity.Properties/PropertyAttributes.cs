@@ -12,11 +12,5 @@ namespace Unity.Properties
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class CreatePropertyAttribute : Attribute
     {
-        public bool ReadOnly { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-    public sealed class DontCreatePropertyAttribute : Attribute
-    {
     }
 }

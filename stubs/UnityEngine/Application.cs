@@ -4,8 +4,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
-
     public static class Application
     {
         private static string s_assetsRoot;
@@ -30,26 +28,9 @@ namespace UnityEngine
 
         public static string streamingAssetsPath => Path.Combine(AssetsRoot, "StreamingAssets");
 
-        public static string temporaryCachePath => Path.GetTempPath();
-
         public static string version { get; set; } = "0.1.0";
 
-        public static string productName { get; set; } = "Tavern";
-
-        public static string companyName { get; set; } = "DefaultCompany";
-
-        public static RuntimePlatform platform =>
-            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-
         public static bool isPlaying => true;
-
-        public static bool isEditor => false;
-
-        public static bool isFocused => true;
-
-        public static bool runInBackground { get; set; }
-
-        public static int targetFrameRate { get; set; } = -1;
 
         // Stand-in: set by Quit(); the host ends its loop when it sees it.
         public static bool IsQuitRequested { get; private set; }
@@ -73,7 +54,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -87,17 +68,6 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
 
         public static int height { get; private set; } = 1080;
-
-        public static bool fullScreen { get; set; }
-
-        public static float dpi => 96f;
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
-        }
     }
 
     public static class Gizmos
@@ -110,19 +80,11 @@ namespace UnityEngine
         {
         }
 
-        public static void DrawRay(Vector3 from, Vector3 direction)
-        {
-        }
-
         public static void DrawSphere(Vector3 center, float radius)
         {
         }
 
         public static void DrawWireSphere(Vector3 center, float radius)
-        {
-        }
-
-        public static void DrawCube(Vector3 center, Vector3 size)
         {
         }
 

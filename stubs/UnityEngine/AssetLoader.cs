@@ -144,8 +144,6 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static Object Load(string path) => Load(path, typeof(Object));
-
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
         public static Object Load(string path, Type systemTypeInstance)
@@ -163,25 +161,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            string dir = AssetLoader.ToFullPath("Assets/Resources/" + path);
-            if (!Directory.Exists(dir))
-            {
-                return Array.Empty<T>();
-            }
-            return Directory.GetFiles(dir)
-                .Where(f => AssetLoader.Extensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
-                .OrderBy(f => f, StringComparer.Ordinal)
-                .Select(f => AssetLoader.LoadAtPath(f, typeof(T)) as T)
-                .Where(o => o != null)
-                .ToArray();
-        }
-
-        public static void UnloadAsset(Object assetToUnload)
-        {
         }
 
         internal static void ClearCache() => AssetLoader.ClearCache();

@@ -13,12 +13,6 @@ namespace UnityEngine
 
         public Transform transform => _gameObject?.transform;
 
-        public string tag
-        {
-            get => _gameObject.tag;
-            set => _gameObject.tag = value;
-        }
-
         public bool CompareTag(string tag) => _gameObject.CompareTag(tag);
 
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
@@ -27,41 +21,17 @@ namespace UnityEngine
 
         public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
 
-        public bool TryGetComponent(Type type, out Component component) => _gameObject.TryGetComponent(type, out component);
-
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-
-        public void GetComponents<T>(List<T> results) => _gameObject.GetComponents(results);
-
-        public Component[] GetComponents(Type type) => _gameObject.GetComponents(type);
 
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => _gameObject.GetComponentInChildren(type, includeInactive);
-
-        public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>(false);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => _gameObject.GetComponentsInChildren(includeInactive, results);
 
-        public void GetComponentsInChildren<T>(List<T> results) => _gameObject.GetComponentsInChildren(false, results);
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => _gameObject.GetComponentsInChildren(type, includeInactive);
-
         public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive) => _gameObject.GetComponentInParent<T>(includeInactive);
-
-        public Component GetComponentInParent(Type type, bool includeInactive = false) => _gameObject.GetComponentInParent(type, includeInactive);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => _gameObject.GetComponentsInParent<T>(includeInactive);
-
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => _gameObject.GetComponentsInParent(type, includeInactive);
-
-        public void SendMessage(string methodName, object value = null) => _gameObject.SendMessage(methodName, value);
 
         // Hooks for other stand-ins in this assembly (physics, AI ...): called when the component wakes and when it is destroyed.
         internal virtual void EngineAwake()

@@ -18,10 +18,6 @@ namespace UnityEngine
         private Transform _transform;
         private string _tag = "Untagged";
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             _nameRaw = name;
@@ -32,14 +28,6 @@ namespace UnityEngine
             if (_inScene)
             {
                 EngineLoop.SceneObjects.Add(this);
-            }
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components)
-            {
-                AddComponent(t);
             }
         }
 
@@ -166,29 +154,13 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)Live.FirstOrDefault(c => c is T);
 
-        public Component GetComponent(string type) => Live.FirstOrDefault(c => c.GetType().Name == type);
-
         public bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();
             return component != null;
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>() => Live.OfType<T>().ToArray();
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(Live.OfType<T>());
-        }
-
-        public Component[] GetComponents(Type type) => Live.Where(type.IsInstanceOfType).ToArray();
 
         internal IEnumerable<Component> InChildren(bool includeInactive)
         {
@@ -228,8 +200,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)InChildren(includeInactive).FirstOrDefault(c => c is T);
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => InChildren(includeInactive).FirstOrDefault(type.IsInstanceOfType);
-
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren(includeInactive).OfType<T>().ToArray();
@@ -240,21 +210,9 @@ namespace UnityEngine
             results.AddRange(InChildren(includeInactive).OfType<T>());
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => InChildren(includeInactive).Where(type.IsInstanceOfType).ToArray();
-
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
 
         public T GetComponentInParent<T>(bool includeInactive) => (T)(object)InParent(includeInactive).FirstOrDefault(c => c is T);
-
-        public Component GetComponentInParent(Type type, bool includeInactive = false) => InParent(includeInactive).FirstOrDefault(type.IsInstanceOfType);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => InParent(includeInactive).OfType<T>().ToArray();
-
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => InParent(includeInactive).Where(type.IsInstanceOfType).ToArray();
-
-        public void SendMessage(string methodName, object value = null) => Lifecycle.SendMessage(this, methodName, value);
 
         // ---- find ----
 
@@ -279,8 +237,6 @@ namespace UnityEngine
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
 
         public static GameObject FindGameObjectWithTag(string tag) => EngineLoop.SceneObjects.FirstOrDefault(g => g.IsLive && g._tag == tag);
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.SceneObjects.Where(g => g.IsLive && g._tag == tag).ToArray();
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {

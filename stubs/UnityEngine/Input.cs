@@ -17,23 +17,6 @@ namespace UnityEngine
 
         public static Vector2 mouseScrollDelta { get; private set; }
 
-        public static bool anyKey => s_frame.Count > 0;
-
-        public static bool anyKeyDown
-        {
-            get
-            {
-                foreach (KeyCode k in s_frame)
-                {
-                    if (!s_previous.Contains(k))
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
-        }
-
         // ---- stand-in setters (host) ----
 
         public static void SetKey(KeyCode key, bool down)
@@ -86,23 +69,9 @@ namespace UnityEngine
 
         public static bool GetKeyUp(KeyCode key) => !s_frame.Contains(key) && s_previous.Contains(key);
 
-        public static bool GetKey(string name) => GetKey(Parse(name));
-
-        public static bool GetKeyDown(string name) => GetKeyDown(Parse(name));
-
-        public static bool GetKeyUp(string name) => GetKeyUp(Parse(name));
-
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-
-        public static bool GetButton(string buttonName) => GetKey(ButtonKey(buttonName));
-
-        public static bool GetButtonDown(string buttonName) => GetKeyDown(ButtonKey(buttonName));
-
-        public static bool GetButtonUp(string buttonName) => GetKeyUp(ButtonKey(buttonName));
 
         public static float GetAxis(string axisName)
         {
@@ -130,37 +99,6 @@ namespace UnityEngine
         }
 
         private static float KeyAxis(KeyCode a, KeyCode b) => GetKey(a) || GetKey(b) ? 1f : 0f;
-
-        private static KeyCode ButtonKey(string button) => button switch
-        {
-            "Jump" => KeyCode.Space,
-            "Fire1" => KeyCode.Mouse0,
-            "Fire2" => KeyCode.Mouse1,
-            "Fire3" => KeyCode.Mouse2,
-            "Submit" => KeyCode.Return,
-            "Cancel" => KeyCode.Escape,
-            _ => KeyCode.None,
-        };
-
-        private static KeyCode Parse(string name)
-        {
-            if (name.Length == 1 && char.IsDigit(name[0]))
-            {
-                return KeyCode.Alpha0 + (name[0] - '0');
-            }
-            string n = name.Replace(" ", string.Empty);
-            return n.ToLowerInvariant() switch
-            {
-                "enter" => KeyCode.KeypadEnter,
-                "leftshift" or "shift" => KeyCode.LeftShift,
-                "leftctrl" or "ctrl" => KeyCode.LeftControl,
-                "up" => KeyCode.UpArrow,
-                "down" => KeyCode.DownArrow,
-                "left" => KeyCode.LeftArrow,
-                "right" => KeyCode.RightArrow,
-                _ => Enum.TryParse(n, true, out KeyCode k) ? k : KeyCode.None,
-            };
-        }
     }
 
     public enum KeyCode

@@ -50,8 +50,6 @@ namespace UnityEngine
             return f;
         }
 
-        internal static bool Has(object target, string name) => GetMessage(target.GetType(), name) != null;
-
         // Calls a parameterless message; exceptions are logged as Unity does. Returns what the method returned.
         internal static object Call(object target, string name)
         {
@@ -85,24 +83,6 @@ namespace UnityEngine
             catch (TargetInvocationException e)
             {
                 Debug.LogException(e.InnerException ?? e);
-            }
-        }
-
-        internal static void SendMessage(GameObject go, string methodName, object value)
-        {
-            foreach (Component c in go._components.ToArray())
-            {
-                if (c is MonoBehaviour mb && !mb._destroyed)
-                {
-                    if (value != null && FindMethod(mb.GetType(), methodName, 1) != null)
-                    {
-                        CallWithArg(mb, methodName, value);
-                    }
-                    else
-                    {
-                        Call(mb, methodName);
-                    }
-                }
             }
         }
 

@@ -8,8 +8,6 @@ namespace UnityEngine
         internal bool _started;
         internal bool _startQueued;
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null)
@@ -24,14 +22,6 @@ namespace UnityEngine
             return Coroutines.Start(this, routine);
         }
 
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Lifecycle.FindMethod(GetType(), methodName, 0)?.Invoke(this, null));
-
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(routine);
-
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
-
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

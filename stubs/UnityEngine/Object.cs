@@ -5,9 +5,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
     public enum FindObjectsInactive { Exclude, Include }
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -15,8 +14,6 @@ namespace UnityEngine
         private int _instanceId = ++s_nextId;
         private string _name = string.Empty;
         internal bool _destroyed;
-
-        public HideFlags hideFlags { get; set; }
 
         public string name
         {
@@ -74,31 +71,15 @@ namespace UnityEngine
             EngineLoop.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => EngineLoop.DestroyNow(obj);
-
         public static void DontDestroyOnLoad(Object target)
         {
         }
 
         // ---- instantiate ----
 
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null);
-
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Clone(original, parent, false, null);
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Clone(original, parent, instantiateInWorldSpace, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, null, false, (position, rotation));
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Cloner.Clone(original, parent, false, (position, rotation));
-
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, parent, worldPositionStays, null);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, false, (position, rotation));
 
@@ -135,8 +116,6 @@ namespace UnityEngine
             }
         }
 
-        public static Object[] FindObjectsOfType(Type type) => FindAll(type, false).ToArray();
-
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) => FindAll(type, includeInactive).ToArray();
 
         public static T[] FindObjectsOfType<T>() where T : Object => FindAll(typeof(T), false).Cast<T>().ToArray();
@@ -148,32 +127,12 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object =>
             FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
 
-        public static Object[] FindObjectsByType(Type type, FindObjectsSortMode sortMode) => FindObjectsOfType(type, false);
-
-        public static Object[] FindObjectsByType(Type type, FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) =>
-            FindObjectsOfType(type, findObjectsInactive == FindObjectsInactive.Include);
-
         public static T FindObjectOfType<T>() where T : Object => (T)FindAll(typeof(T), false).FirstOrDefault();
-
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindAll(typeof(T), includeInactive).FirstOrDefault();
-
-        public static Object FindObjectOfType(Type type) => FindAll(type, false).FirstOrDefault();
 
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
 
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object =>
-            FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
-
         public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
 
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object =>
-            FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
-
         public static Object FindAnyObjectByType(Type type) => FindAll(type, false).FirstOrDefault();
-
-        public static Object FindAnyObjectByType(Type type, FindObjectsInactive findObjectsInactive) =>
-            FindAll(type, findObjectsInactive == FindObjectsInactive.Include).FirstOrDefault();
-
-        public static Object FindFirstObjectByType(Type type) => FindAll(type, false).FirstOrDefault();
     }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine
             return so;
         }
 
-        public static ScriptableObject CreateInstance(string className) => CreateInstance(TypeFinder.Find(className));
-
         // Instance without Awake/OnEnable (the loader fills the fields first).
         internal static ScriptableObject CreateRaw(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
 

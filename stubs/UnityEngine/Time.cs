@@ -21,11 +21,7 @@ namespace UnityEngine
 
         public static float deltaTime => s_inFixed ? fixedDeltaTime : s_deltaTime;
 
-        public static float smoothDeltaTime => s_deltaTime;
-
         public static float fixedDeltaTime { get; set; } = 0.02f;
-
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
 
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
 
@@ -33,13 +29,7 @@ namespace UnityEngine
 
         public static int frameCount { get; private set; }
 
-        public static float timeSinceLevelLoad => time;
-
-        public static bool inFixedTimeStep => s_inFixed;
-
         public static float realtimeSinceStartup => (float)s_clock.Elapsed.TotalSeconds;
-
-        public static double realtimeSinceStartupAsDouble => s_clock.Elapsed.TotalSeconds;
 
         // When > 0 every frame advances by exactly this (unscaled) step instead of the real time (as in Unity).
         public static float captureDeltaTime { get; set; }

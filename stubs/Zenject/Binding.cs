@@ -66,19 +66,11 @@ namespace Zenject
             Binding = binding;
         }
 
-        public FromBinder WithId(object id)
-        {
-            Binding.Id = id;
-            return this;
-        }
-
         public FromBinder To(params Type[] concreteTypes)
         {
             Binding.Concretes = concreteTypes.ToList();
             return this;
         }
-
-        public FromBinder FromNew() => From(Source.New);
 
         public FromBinder FromInstance(object instance)
         {
@@ -87,51 +79,20 @@ namespace Zenject
             return From(Source.Instance);
         }
 
-        public FromBinder FromResolve() => From(Source.Resolve);
-
         public FromBinder FromResolveAll() => From(Source.ResolveAll);
 
         /// <summary>Every component of the type in the loaded scene, inactive ones included.</summary>
         public FromBinder FromComponentsInHierarchy() => From(Source.ComponentsInHierarchy);
 
-        /// <summary>The first component of the type in the loaded scene, inactive ones included.</summary>
-        public FromBinder FromComponentInHierarchy() => From(Source.ComponentInHierarchy);
-
         public FromBinder AsSingle() => As(Scope.Single);
 
         public FromBinder AsCached() => As(Scope.Cached);
-
-        public FromBinder AsTransient() => As(Scope.Transient);
 
         public FromBinder NonLazy()
         {
             Binding.NonLazy = true;
             return this;
         }
-
-        public FromBinder Lazy()
-        {
-            Binding.NonLazy = false;
-            return this;
-        }
-
-        /// <summary>Extra constructor/member arguments for FromNew, matched by type.</summary>
-        public FromBinder WithArguments(params object[] arguments)
-        {
-            Binding.Arguments = arguments.ToList();
-            return this;
-        }
-
-        public FromBinder When(Func<InjectContext, bool> condition)
-        {
-            Binding.Condition = condition;
-            return this;
-        }
-
-        public FromBinder WhenInjectedInto(params Type[] targets) =>
-            When(context => context.ObjectType != null && targets.Any(t => t.IsAssignableFrom(context.ObjectType)));
-
-        public FromBinder WhenInjectedInto<T>() => WhenInjectedInto(typeof(T));
 
         /// <summary>Each sub-container created later gets its own copy of this binding.</summary>
         public FromBinder CopyIntoAllSubContainers()
@@ -160,12 +121,6 @@ namespace Zenject
         {
         }
 
-        public new ConcreteIdBinder<TContract> WithId(object id)
-        {
-            base.WithId(id);
-            return this;
-        }
-
         public FromBinder To<TConcrete>() where TConcrete : TContract => To(typeof(TConcrete));
 
         public FromBinder FromInstance(TContract instance) => base.FromInstance(instance);
@@ -175,8 +130,6 @@ namespace Zenject
             Binding.Method = context => new object[] { method(context) };
             return From(Source.Method);
         }
-
-        public FromBinder FromMethod(Func<TContract> method) => FromMethod(_ => method());
 
         /// <summary>One binding that yields every instance the method returns.</summary>
         public FromBinder FromMethodMultiple(Func<InjectContext, IEnumerable<TContract>> method)

@@ -51,14 +51,6 @@ namespace Zenject
 
         public ConcreteIdBinder<TContract> Bind<TContract>() => new(NewBinding(new List<Type> { typeof(TContract) }, null));
 
-        public FromBinder Bind(params Type[] contractTypes) => new(NewBinding(contractTypes.ToList(), null));
-
-        public ConcreteIdBinder<TContract> Rebind<TContract>()
-        {
-            Unbind<TContract>();
-            return Bind<TContract>();
-        }
-
         public FromBinder BindInterfacesTo<T>() => BindInterfacesTo(typeof(T));
 
         public FromBinder BindInterfacesTo(Type type) => new(NewBinding(type.GetInterfaces().ToList(), type));
@@ -66,23 +58,6 @@ namespace Zenject
         public FromBinder BindInterfacesAndSelfTo<T>() => BindInterfacesAndSelfTo(typeof(T));
 
         public FromBinder BindInterfacesAndSelfTo(Type type) => new(NewBinding(type.GetInterfaces().Append(type).ToList(), type));
-
-        public FromBinder BindInstance<T>(T instance) => Bind<T>().FromInstance(instance);
-
-        public bool Unbind<TContract>() => Unbind(typeof(TContract));
-
-        public bool Unbind(Type contractType)
-        {
-            if (!_byContract.Remove(contractType))
-            {
-                return false;
-            }
-
-            _bindings.RemoveAll(b => !b.Contracts.Any(c => _byContract.TryGetValue(c, out var list) && list.Contains(b)));
-            return true;
-        }
-
-        public bool HasBinding<TContract>() => HasBinding(typeof(TContract));
 
         public bool HasBinding(Type contractType)
         {
@@ -105,14 +80,6 @@ namespace Zenject
         public TContract Resolve<TContract>() => (TContract)Resolve(typeof(TContract));
 
         public object Resolve(Type contractType) => Resolve(new InjectContext(this, contractType));
-
-        public TContract ResolveId<TContract>(object id) => (TContract)Resolve(new InjectContext(this, typeof(TContract)) { Identifier = id });
-
-        public object ResolveId(Type contractType, object id) => Resolve(new InjectContext(this, contractType) { Identifier = id });
-
-        public TContract TryResolve<TContract>() where TContract : class => (TContract)TryResolve(typeof(TContract));
-
-        public object TryResolve(Type contractType) => TryResolve(new InjectContext(this, contractType) { Optional = true }, out var value) ? value : null;
 
         public List<TContract> ResolveAll<TContract>() => ResolveAll(typeof(TContract)).Cast<TContract>().ToList();
 
@@ -494,11 +461,7 @@ namespace Zenject
 
         // ---- instantiating ----
 
-        public T Instantiate<T>() => (T)Instantiate(typeof(T), Array.Empty<object>());
-
         public T Instantiate<T>(IEnumerable<object> extraArgs) => (T)Instantiate(typeof(T), extraArgs);
-
-        public object Instantiate(Type concreteType) => Instantiate(concreteType, Array.Empty<object>());
 
         /// <summary>Builds a plain class with injection; extra arguments are matched to parameters/members by type.</summary>
         public object Instantiate(Type concreteType, IEnumerable<object> extraArgs)
@@ -510,29 +473,10 @@ namespace Zenject
             return instance;
         }
 
-        public GameObject InstantiatePrefab(Object prefab) => InstantiatePrefab(prefab, o => Object.Instantiate(o));
-
         public GameObject InstantiatePrefab(Object prefab, Transform parentTransform) => InstantiatePrefab(prefab, o => Object.Instantiate(o, parentTransform));
 
         public GameObject InstantiatePrefab(Object prefab, Vector3 position, Quaternion rotation, Transform parentTransform) =>
             InstantiatePrefab(prefab, o => Object.Instantiate(o, position, rotation, parentTransform));
-
-        public T InstantiatePrefabForComponent<T>(Object prefab) => InstantiatePrefab(prefab).GetComponentInChildren<T>(true);
-
-        public T InstantiatePrefabForComponent<T>(Object prefab, Transform parentTransform) => InstantiatePrefab(prefab, parentTransform).GetComponentInChildren<T>(true);
-
-        public T InstantiatePrefabForComponent<T>(Object prefab, Vector3 position, Quaternion rotation, Transform parentTransform) =>
-            InstantiatePrefab(prefab, position, rotation, parentTransform).GetComponentInChildren<T>(true);
-
-        public T InstantiateComponent<T>(GameObject gameObject, IEnumerable<object> extraArgs = null) where T : Component =>
-            (T)InstantiateComponent(typeof(T), gameObject, extraArgs);
-
-        public Component InstantiateComponent(Type componentType, GameObject gameObject, IEnumerable<object> extraArgs = null)
-        {
-            var component = gameObject.AddComponent(componentType);
-            Inject(component, extraArgs ?? Array.Empty<object>());
-            return component;
-        }
 
         /// <summary>
         /// Clones the prefab inactive (so no Awake/OnEnable runs first), injects every MonoBehaviour

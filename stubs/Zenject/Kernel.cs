@@ -82,8 +82,6 @@ namespace Zenject
             _container = container;
         }
 
-        public IEnumerable<ITickable> Tickables => _tickables.Items;
-
         internal void Collect()
         {
             if (_collected)
@@ -99,15 +97,7 @@ namespace Zenject
 
         public void Add(ITickable tickable) => _tickables.Add(tickable);
 
-        public void AddLate(ILateTickable tickable) => _lateTickables.Add(tickable);
-
-        public void AddFixed(IFixedTickable tickable) => _fixedTickables.Add(tickable);
-
         public void Remove(ITickable tickable) => _tickables.Remove(tickable);
-
-        public void RemoveLate(ILateTickable tickable) => _lateTickables.Remove(tickable);
-
-        public void RemoveFixed(IFixedTickable tickable) => _fixedTickables.Remove(tickable);
 
         public void Update()
         {
@@ -131,8 +121,6 @@ namespace Zenject
         {
             private readonly List<T> _items = new();
             private readonly HashSet<T> _removed = new(ReferenceEqualityComparer.Instance);
-
-            public IEnumerable<T> Items => _items;
 
             public void InsertFirst(IEnumerable<T> items) => _items.InsertRange(0, items);
 
@@ -187,14 +175,6 @@ namespace Zenject
         }
 
         internal void Collect() => _disposables ??= _container.ResolveAllLocal<IDisposable>();
-
-        public void Add(IDisposable disposable) => _added.Add(disposable);
-
-        public void Remove(IDisposable disposable)
-        {
-            _added.Remove(disposable);
-            _disposables?.Remove(disposable);
-        }
 
         public void Dispose()
         {

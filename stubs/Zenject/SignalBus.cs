@@ -21,41 +21,15 @@ namespace Zenject
             _container = container;
         }
 
-        public bool IsSignalDeclared<TSignal>() => IsSignalDeclared(typeof(TSignal));
-
-        public bool IsSignalDeclared(Type signalType) => Find(signalType) != null;
-
-        public int NumSubscribers => _subscriptions.Count;
-
-        public void Fire<TSignal>() => Fire(typeof(TSignal), NewSignal(typeof(TSignal)), true);
-
         public void Fire<TSignal>(TSignal signal) => Fire(typeof(TSignal), signal, true);
-
-        public void Fire(object signal) => Fire(signal.GetType(), signal, true);
-
-        public void TryFire<TSignal>() => Fire(typeof(TSignal), NewSignal(typeof(TSignal)), false);
 
         public void TryFire<TSignal>(TSignal signal) => Fire(typeof(TSignal), signal, false);
 
-        public void TryFire(object signal) => Fire(signal.GetType(), signal, false);
-
-        public void Subscribe<TSignal>(Action callback) => Subscribe(typeof(TSignal), callback, _ => callback());
-
         public void Subscribe<TSignal>(Action<TSignal> callback) => Subscribe(typeof(TSignal), callback, s => callback((TSignal)s));
-
-        public void Subscribe(Type signalType, Action<object> callback) => Subscribe(signalType, callback, callback);
-
-        public void Unsubscribe<TSignal>(Action callback) => Unsubscribe(typeof(TSignal), callback, true);
 
         public void Unsubscribe<TSignal>(Action<TSignal> callback) => Unsubscribe(typeof(TSignal), callback, true);
 
-        public void Unsubscribe(Type signalType, Action<object> callback) => Unsubscribe(signalType, callback, true);
-
-        public void TryUnsubscribe<TSignal>(Action callback) => Unsubscribe(typeof(TSignal), callback, false);
-
         public void TryUnsubscribe<TSignal>(Action<TSignal> callback) => Unsubscribe(typeof(TSignal), callback, false);
-
-        public void TryUnsubscribe(Type signalType, Action<object> callback) => Unsubscribe(signalType, callback, false);
 
         private void Fire(Type signalType, object signal, bool required)
         {
@@ -113,8 +87,6 @@ namespace Zenject
 
             return null;
         }
-
-        private static object NewSignal(Type type) => type.IsValueType || type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
     }
 
     internal sealed class SignalSubscription
@@ -164,18 +136,6 @@ namespace Zenject
         internal DeclareSignalBinder(SignalDeclaration declaration)
         {
             _declaration = declaration;
-        }
-
-        public DeclareSignalBinder OptionalSubscriber()
-        {
-            _declaration.RequireSubscriber = false;
-            return this;
-        }
-
-        public DeclareSignalBinder RequireSubscriber()
-        {
-            _declaration.RequireSubscriber = true;
-            return this;
         }
     }
 

@@ -7,20 +7,10 @@ namespace UnityEngine.AI;
 
 public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
 
-public enum ObstacleAvoidanceType
-{
-    NoObstacleAvoidance,
-    LowQualityObstacleAvoidance,
-    MedQualityObstacleAvoidance,
-    GoodQualityObstacleAvoidance,
-    HighQualityObstacleAvoidance
-}
-
 public struct NavMeshHit
 {
     public Vector3 position { get; set; }
     public Vector3 normal { get; set; }
-    public float distance { get; set; }
     public int mask { get; set; }
     public bool hit { get; set; }
 }
@@ -29,19 +19,6 @@ public sealed class NavMeshPath
 {
     public Vector3[] corners { get; internal set; } = Array.Empty<Vector3>();
     public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-
-    public void ClearCorners()
-    {
-        corners = Array.Empty<Vector3>();
-        status = NavMeshPathStatus.PathInvalid;
-    }
-
-    public int GetCornersNonAlloc(Vector3[] results)
-    {
-        int count = Math.Min(results.Length, corners.Length);
-        Array.Copy(corners, results, count);
-        return count;
-    }
 
     internal void SetStraight(Vector3 from, Vector3 to)
     {

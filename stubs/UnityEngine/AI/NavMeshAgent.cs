@@ -9,16 +9,9 @@ public class NavMeshAgent : Behaviour
     public float angularSpeed = 120f;
     public float acceleration = 8f;
     public float stoppingDistance;
-    public bool autoBraking = true;
-    public bool autoRepath = true;
     public bool updatePosition = true;
     public bool updateRotation = true;
-    public float radius = 0.5f;
-    public float height = 2f;
-    public float baseOffset;
-    public int avoidancePriority = 50;
     public int areaMask = NavMesh.AllAreas;
-    public ObstacleAvoidanceType obstacleAvoidanceType = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
 
     private bool _hasPath;
     private bool _isStopped;
@@ -28,11 +21,7 @@ public class NavMeshAgent : Behaviour
 
     public bool hasPath => _hasPath;
     public bool pathPending => false;
-    public bool isPathStale => false;
     public bool isOnNavMesh => isActiveAndEnabled;
-    public NavMeshPathStatus pathStatus => NavMeshPathStatus.PathComplete;
-    public Vector3 desiredVelocity => _desiredVelocity;
-    public Vector3 steeringTarget => _hasPath ? _destination : transform.position;
     public float remainingDistance => _hasPath ? Vector3.Distance(transform.position, _destination) : 0f;
 
     public bool isStopped
@@ -51,12 +40,6 @@ public class NavMeshAgent : Behaviour
     {
         get => _hasPath ? _destination : transform.position;
         set => SetDestination(value);
-    }
-
-    public Vector3 nextPosition
-    {
-        get => transform.position;
-        set => transform.position = value;
     }
 
     public NavMeshPath path
@@ -106,8 +89,6 @@ public class NavMeshAgent : Behaviour
         ResetPath();
         return isOnNavMesh;
     }
-
-    public void Move(Vector3 offset) => transform.position += offset;
 
     internal override void EngineAwake()
     {

@@ -2,7 +2,6 @@
 // loaded at once with the same asset loader as Resources.
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine.AddressableAssets
@@ -43,8 +42,6 @@ namespace UnityEngine.AddressableAssets
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
     // Already complete when returned (loading is synchronous here).
     public struct AsyncOperationHandle<TObject>
     {
@@ -61,22 +58,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public Exception OperationException { get; }
 
-        public bool IsDone => true;
-
-        public bool IsValid() => Address != null;
-
-        public AsyncOperationStatus Status => OperationException == null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
-
-        public float PercentComplete => 1f;
-
-        public Task<TObject> Task => System.Threading.Tasks.Task.FromResult(Result);
-
         public TObject WaitForCompletion() => Result;
-
-        public event Action<AsyncOperationHandle<TObject>> Completed
-        {
-            add => value?.Invoke(this);
-            remove { }
-        }
     }
 }

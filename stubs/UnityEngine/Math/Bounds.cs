@@ -30,14 +30,7 @@ public struct Bounds : IEquatable<Bounds>
 
     public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
 
-    public void Encapsulate(Bounds bounds)
-    {
-        Encapsulate(bounds.min);
-        Encapsulate(bounds.max);
-    }
-
     public void Expand(float amount) => _extents += new Vector3(amount, amount, amount) * 0.5f;
-    public void Expand(Vector3 amount) => _extents += amount * 0.5f;
 
     public bool Contains(Vector3 point)
     {
@@ -56,16 +49,6 @@ public struct Bounds : IEquatable<Bounds>
     }
 
     public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
-    public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
-    public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-
-    /// <summary>Slab test; distance is 0 when the origin is inside, negative distances are misses.</summary>
-    public bool IntersectRay(Ray ray, out float distance)
-    {
-        bool hit = RaySlab(ray.origin, ray.direction, min, max, out float enter, out float exit, out _);
-        distance = hit ? Math.Max(enter, 0f) : 0f;
-        return hit && exit >= 0f;
-    }
 
     /// <summary>Ray against the box lo..hi: the entry and exit parameters and the axis of entry (sign in the value: +-1..3).</summary>
     internal static bool RaySlab(Vector3 origin, Vector3 dir, Vector3 lo, Vector3 hi, out float enter, out float exit, out int enterAxis)

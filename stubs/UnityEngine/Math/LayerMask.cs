@@ -34,8 +34,6 @@ public struct LayerMask
     public static implicit operator int(LayerMask mask) => mask._mask;
     public static implicit operator LayerMask(int intVal) => new() { _mask = intVal };
 
-    public static string LayerToName(int layer) => layer is >= 0 and < 32 ? Names[layer] ?? "" : "";
-
     public static int NameToLayer(string layerName)
     {
         int index = Array.IndexOf(Names, layerName);
@@ -56,9 +54,6 @@ public struct LayerMask
 
         return mask;
     }
-
-    /// <summary>Stand-in only: names a layer (what the project's Tags and Layers settings do); null clears it.</summary>
-    public static void SetLayerName(int layer, string name) => Names[layer] = name;
 
     public override string ToString() => _mask.ToString();
 }

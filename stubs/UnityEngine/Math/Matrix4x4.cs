@@ -64,52 +64,6 @@ public struct Matrix4x4 : IEquatable<Matrix4x4>
 
     public Vector4 GetColumn(int index) => new(this[0, index], this[1, index], this[2, index], this[3, index]);
     public Vector4 GetRow(int index) => new(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-    public Vector3 GetPosition() => new(m03, m13, m23);
-
-    public void SetColumn(int index, Vector4 column)
-    {
-        this[0, index] = column.x;
-        this[1, index] = column.y;
-        this[2, index] = column.z;
-        this[3, index] = column.w;
-    }
-
-    public void SetRow(int index, Vector4 row)
-    {
-        this[index, 0] = row.x;
-        this[index, 1] = row.y;
-        this[index, 2] = row.z;
-        this[index, 3] = row.w;
-    }
-
-    public Vector3 lossyScale => new(((Vector3)GetColumn(0)).magnitude, ((Vector3)GetColumn(1)).magnitude, ((Vector3)GetColumn(2)).magnitude);
-
-    public Quaternion rotation
-    {
-        get
-        {
-            Vector3 f = ((Vector3)GetColumn(2)).normalized;
-            Vector3 u = ((Vector3)GetColumn(1)).normalized;
-            return f.sqrMagnitude < 1e-12f ? Quaternion.identity : Quaternion.LookRotation(f, u);
-        }
-    }
-
-    public Matrix4x4 transpose
-    {
-        get
-        {
-            var t = new Matrix4x4();
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++)
-                {
-                    t[r, c] = this[c, r];
-                }
-            }
-
-            return t;
-        }
-    }
 
     public Matrix4x4 inverse => Inverse(this);
 
@@ -190,18 +144,6 @@ public struct Matrix4x4 : IEquatable<Matrix4x4>
             new Vector4(pos.x, pos.y, pos.z, 1f));
     }
 
-    public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) => this = TRS(pos, q, s);
-    public static Matrix4x4 Translate(Vector3 vector) => TRS(vector, Quaternion.identity, Vector3.one);
-    public static Matrix4x4 Rotate(Quaternion q) => TRS(Vector3.zero, q, Vector3.one);
-    public static Matrix4x4 Scale(Vector3 vector) => TRS(Vector3.zero, Quaternion.identity, vector);
-
-    public Vector3 MultiplyPoint(Vector3 p)
-    {
-        Vector3 v = MultiplyPoint3x4(p);
-        float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-        return w != 0f && w != 1f ? v / w : v;
-    }
-
     public Vector3 MultiplyPoint3x4(Vector3 p) => new(
         m00 * p.x + m01 * p.y + m02 * p.z + m03,
         m10 * p.x + m11 * p.y + m12 * p.z + m13,
@@ -225,15 +167,6 @@ public struct Matrix4x4 : IEquatable<Matrix4x4>
 
         return m;
     }
-
-    public static Vector4 operator *(Matrix4x4 m, Vector4 v) => new(
-        m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
-        m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-        m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
-        m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
-
-    public static bool operator ==(Matrix4x4 a, Matrix4x4 b) => a.Equals(b);
-    public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !a.Equals(b);
 
     public bool Equals(Matrix4x4 other)
     {

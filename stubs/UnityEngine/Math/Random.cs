@@ -7,8 +7,6 @@ public static class Random
 {
     private static System.Random _rng = new();
 
-    public static void InitState(int seed) => _rng = new System.Random(seed);
-
     public static float value => (float)_rng.NextDouble();
 
     public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
@@ -17,19 +15,6 @@ public static class Random
     public static int Range(int minInclusive, int maxExclusive)
     {
         return maxExclusive > minInclusive ? _rng.Next(minInclusive, maxExclusive) : minInclusive;
-    }
-
-    public static Vector3 insideUnitSphere => onUnitSphere * MathF.Cbrt(value);
-
-    public static Vector3 onUnitSphere
-    {
-        get
-        {
-            float z = Range(-1f, 1f);
-            float angle = Range(0f, 2f * MathF.PI);
-            float r = MathF.Sqrt(MathF.Max(0f, 1f - z * z));
-            return new Vector3(r * MathF.Cos(angle), r * MathF.Sin(angle), z);
-        }
     }
 
     public static Vector2 insideUnitCircle
@@ -52,7 +37,4 @@ public static class Random
             return new Quaternion(a * MathF.Sin(u2), a * MathF.Cos(u2), b * MathF.Sin(u3), b * MathF.Cos(u3));
         }
     }
-
-    public static Quaternion rotationUniform => rotation;
-
 }

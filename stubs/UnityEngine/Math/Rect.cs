@@ -21,22 +21,12 @@ public struct Rect : IEquatable<Rect>
         _height = height;
     }
 
-    public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y)
-    {
-    }
-
-    public static Rect zero => new(0f, 0f, 0f, 0f);
-    public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new(xmin, ymin, xmax - xmin, ymax - ymin);
-
     public float x { get => _x; set => _x = value; }
     public float y { get => _y; set => _y = value; }
     public float width { get => _width; set => _width = value; }
     public float height { get => _height; set => _height = value; }
     public Vector2 position { get => new(_x, _y); set { _x = value.x; _y = value.y; } }
-    public Vector2 size { get => new(_width, _height); set { _width = value.x; _height = value.y; } }
     public Vector2 center { get => new(_x + _width / 2f, _y + _height / 2f); set { _x = value.x - _width / 2f; _y = value.y - _height / 2f; } }
-    public Vector2 min { get => new(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
-    public Vector2 max { get => new(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
 
     public float xMin
     {
@@ -64,13 +54,7 @@ public struct Rect : IEquatable<Rect>
     public float yMax { get => _height + _y; set => _height = value - _y; }
 
     public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-    public bool Contains(Vector3 point) => Contains((Vector2)point);
 
-    public bool Overlaps(Rect other) =>
-        other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-
-    public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-    public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
     public bool Equals(Rect other) => _x == other._x && _y == other._y && _width == other._width && _height == other._height;
     public override bool Equals(object obj) => obj is Rect other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(_x, _y, _width, _height);

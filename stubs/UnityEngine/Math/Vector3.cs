@@ -22,10 +22,6 @@ public struct Vector3 : IEquatable<Vector3>
         this.z = z;
     }
 
-    public Vector3(float x, float y) : this(x, y, 0f)
-    {
-    }
-
     public float this[int index]
     {
         get => index switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3 index!") };
@@ -45,32 +41,14 @@ public struct Vector3 : IEquatable<Vector3>
     public static Vector3 one => new(1f, 1f, 1f);
     public static Vector3 up => new(0f, 1f, 0f);
     public static Vector3 down => new(0f, -1f, 0f);
-    public static Vector3 left => new(-1f, 0f, 0f);
     public static Vector3 right => new(1f, 0f, 0f);
     public static Vector3 forward => new(0f, 0f, 1f);
-    public static Vector3 back => new(0f, 0f, -1f);
-    public static Vector3 positiveInfinity => new(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-    public static Vector3 negativeInfinity => new(float.NegativeInfinity, float.NegativeInfinity, float.NegativeInfinity);
 
     public float sqrMagnitude => x * x + y * y + z * z;
     public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
     public Vector3 normalized => Normalize(this);
 
-    public void Set(float newX, float newY, float newZ)
-    {
-        x = newX;
-        y = newY;
-        z = newZ;
-    }
-
     public void Normalize() => this = Normalize(this);
-
-    public void Scale(Vector3 scale)
-    {
-        x *= scale.x;
-        y *= scale.y;
-        z *= scale.z;
-    }
 
     public static Vector3 Normalize(Vector3 value)
     {
@@ -84,8 +62,6 @@ public struct Vector3 : IEquatable<Vector3>
         new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-    public static float SqrMagnitude(Vector3 v) => v.sqrMagnitude;
-    public static float Magnitude(Vector3 v) => v.magnitude;
     public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
     public static Vector3 Min(Vector3 a, Vector3 b) => new(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
     public static Vector3 Max(Vector3 a, Vector3 b) => new(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
@@ -104,12 +80,6 @@ public struct Vector3 : IEquatable<Vector3>
         return MathF.Acos(dot) * Mathf.Rad2Deg;
     }
 
-    public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-    {
-        float angle = Angle(from, to);
-        return Dot(axis, Cross(from, to)) < 0f ? -angle : angle;
-    }
-
     public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
     {
         Vector3 delta = target - current;
@@ -122,22 +92,11 @@ public struct Vector3 : IEquatable<Vector3>
         return current + delta / dist * maxDistanceDelta;
     }
 
-    public static Vector3 ClampMagnitude(Vector3 vector, float maxLength) =>
-        vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
-
-    public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-    {
-        float sqrMag = Dot(onNormal, onNormal);
-        return sqrMag < Mathf.Epsilon ? zero : onNormal * (Dot(vector, onNormal) / sqrMag);
-    }
-
     public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
     {
         float sqrMag = Dot(planeNormal, planeNormal);
         return sqrMag < Mathf.Epsilon ? vector : vector - planeNormal * (Dot(vector, planeNormal) / sqrMag);
     }
-
-    public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
 
     /// <summary>Turns the direction by the fraction t of the angle between a and b and lerps the length.</summary>
     public static Vector3 Slerp(Vector3 a, Vector3 b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));

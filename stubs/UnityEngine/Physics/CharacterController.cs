@@ -6,21 +6,13 @@ using System;
 namespace UnityEngine;
 
 [Flags]
-public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+public enum CollisionFlags { None = 0, Below = 4 }
 
 public class CharacterController : Collider
 {
     public Vector3 center;
     public float radius = 0.5f;
     public float height = 2f;
-    public float slopeLimit = 45f;
-    public float stepOffset = 0.3f;
-    public float skinWidth = 0.08f;
-    public float minMoveDistance = 0.001f;
-    public bool detectCollisions = true;
-    public bool enableOverlapRecovery = true;
-
-    private float _fallSpeed;
 
     public bool isGrounded { get; private set; }
     public Vector3 velocity { get; private set; }
@@ -64,14 +56,5 @@ public class CharacterController : Collider
         float dt = Time.deltaTime;
         velocity = dt > 0f ? (transform.position - start) / dt : Vector3.zero;
         return collisionFlags;
-    }
-
-    /// <summary>Moves at speed (y ignored) along the ground, falling under gravity while not grounded.</summary>
-    public bool SimpleMove(Vector3 speed)
-    {
-        float dt = Time.deltaTime;
-        _fallSpeed = isGrounded ? 0f : _fallSpeed + Physics.gravity.y * dt;
-        Move(new Vector3(speed.x, _fallSpeed, speed.z) * dt);
-        return isGrounded;
     }
 }

@@ -23,27 +23,11 @@ public class Collider : Component
         }
     }
 
-    public Rigidbody attachedRigidbody => gameObject != null ? gameObject.GetComponentInParent<Rigidbody>() : null;
-
     /// <summary>World-space axis-aligned bounds of the shape.</summary>
     public virtual Bounds bounds => new(transform.position, Vector3.zero);
 
     /// <summary>The point of the shape nearest to position (position itself when inside).</summary>
     public virtual Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-
-    public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
-
-    public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-    {
-        hitInfo = default;
-        if (!RaycastShape(ray.origin, ray.direction, out float distance, out Vector3 normal) || distance > maxDistance)
-        {
-            return false;
-        }
-
-        hitInfo = new RaycastHit(this, ray.GetPoint(distance), normal, distance);
-        return true;
-    }
 
     /// <summary>A ray (unit direction) entering the shape from outside: the distance to the entry and the surface normal there.</summary>
     internal virtual bool RaycastShape(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
@@ -214,7 +198,6 @@ public class CapsuleCollider : Collider
 public class MeshCollider : Collider
 {
     public Mesh sharedMesh;
-    public bool convex;
 
     public override Bounds bounds
     {

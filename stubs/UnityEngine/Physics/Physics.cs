@@ -25,8 +25,6 @@ public struct RaycastHit
     public Vector3 normal { get; set; }
     public float distance { get; set; }
     public Collider collider => _collider;
-    public Transform transform => _collider != null ? _collider.transform : null;
-    public Rigidbody rigidbody => _collider != null ? _collider.attachedRigidbody : null;
 }
 
 public static class Physics
@@ -39,7 +37,6 @@ public static class Physics
 
     public static Vector3 gravity { get; set; } = DefaultGravity;
     public static bool queriesHitTriggers { get; set; } = true;
-    public static bool autoSyncTransforms { get; set; }
 
     /// <summary>Nothing to sync: queries read the transforms directly.</summary>
     public static void SyncTransforms()
@@ -48,10 +45,6 @@ public static class Physics
 
     // ---- rays ----
 
-    public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-        int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-        Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-
     public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
         int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
     {
@@ -59,10 +52,6 @@ public static class Physics
         hitInfo = hits.Length > 0 ? hits[0] : default;
         return hits.Length > 0;
     }
-
-    public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-        QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-        Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
 
     public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
         QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
@@ -91,17 +80,9 @@ public static class Physics
         return hits.ToArray();
     }
 
-    public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-        QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-        RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-
     public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity,
         int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
         Fill(RaycastAll(origin, direction, maxDistance, layerMask, queryTriggerInteraction), results);
-
-    public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-        QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-        Fill(RaycastAll(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction), results);
 
     // ---- sweeps ----
 
@@ -153,15 +134,6 @@ public static class Physics
         return hits.ToArray();
     }
 
-    public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo,
-        float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-        QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-    {
-        RaycastHit[] hits = CapsuleCastAll(point1, point2, radius, direction, maxDistance, layerMask, queryTriggerInteraction);
-        hitInfo = hits.Length > 0 ? hits[0] : default;
-        return hits.Length > 0;
-    }
-
     // ---- overlaps ----
 
     public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
@@ -207,19 +179,9 @@ public static class Physics
         return result.ToArray();
     }
 
-    public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents) => OverlapBox(center, halfExtents, Quaternion.identity);
-
     public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation,
         int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
         Fill(OverlapBox(center, halfExtents, orientation, layerMask, queryTriggerInteraction), results);
-
-    public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results) =>
-        OverlapBoxNonAlloc(center, halfExtents, results, Quaternion.identity);
-
-    public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default,
-        int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-        OverlapBox(center, halfExtents, orientation.w == 0f && orientation.x == 0f && orientation.y == 0f && orientation.z == 0f
-            ? Quaternion.identity : orientation, layerMask, queryTriggerInteraction).Length > 0;
 
     // ---- helpers ----
 
@@ -241,5 +203,4 @@ public static class Physics
         Array.Copy(found, results, count);
         return count;
     }
-
 }

@@ -8,10 +8,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine;
 
-public class RuntimeAnimatorController : Object
-{
-}
-
 public struct AnimatorStateInfo
 {
     internal string _name;
@@ -19,22 +15,14 @@ public struct AnimatorStateInfo
     internal float _length;
 
     public bool IsName(string name) => _name == name;
-    public int shortNameHash => Animator.StringToHash(_name ?? "");
-    public int fullPathHash => Animator.StringToHash("Base Layer." + _name);
     public float normalizedTime => _normalizedTime;
-    public float length => _length;
-    public float speed => 1f;
-    public bool loop => false;
 }
 
 public class Animator : Behaviour
 {
-    public RuntimeAnimatorController runtimeAnimatorController;
     public float speed = 1f;
-    public bool applyRootMotion;
 
     private readonly Dictionary<int, float> _floats = new();
-    private readonly Dictionary<int, int> _ints = new();
     private readonly Dictionary<int, bool> _bools = new();
     // Configuration (not readonly, so clones share it; the values above stay per instance).
     private Dictionary<int, (string state, float length)> _states = new();
@@ -57,23 +45,7 @@ public class Animator : Behaviour
         return (int)hash;
     }
 
-    public bool hasBoundPlayables => runtimeAnimatorController != null;
-
     public void SetFloat(string name, float value) => _floats[StringToHash(name)] = value;
-    public void SetFloat(int id, float value) => _floats[id] = value;
-    public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
-    public float GetFloat(string name) => GetFloat(StringToHash(name));
-    public float GetFloat(int id) => _floats.GetValueOrDefault(id);
-    public void SetInteger(string name, int value) => _ints[StringToHash(name)] = value;
-    public void SetInteger(int id, int value) => _ints[id] = value;
-    public int GetInteger(string name) => GetInteger(StringToHash(name));
-    public int GetInteger(int id) => _ints.GetValueOrDefault(id);
-    public void SetBool(string name, bool value) => _bools[StringToHash(name)] = value;
-    public void SetBool(int id, bool value) => _bools[id] = value;
-
-    /// <summary>A bool parameter, or whether a trigger is set and not yet used.</summary>
-    public bool GetBool(string name) => GetBool(StringToHash(name));
-    public bool GetBool(int id) => _bools.GetValueOrDefault(id);
 
     public void SetTrigger(string name) => SetTrigger(StringToHash(name));
 
@@ -96,20 +68,12 @@ public class Animator : Behaviour
         }
     }
 
-    public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-    public void ResetTrigger(int id) => _bools[id] = false;
-
     public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
     {
         _state = stateName;
         _stateLength = 0f;
         _stateTime = normalizedTime;
     }
-
-    public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) =>
-        Play(stateName, layer, normalizedTimeOffset);
-
-    public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1) => Play(stateName, layer);
 
     /// <summary>The state entered last (by Play or a trigger given a state); "" before any.</summary>
     public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new()
@@ -118,19 +82,6 @@ public class Animator : Behaviour
         _length = _stateLength,
         _normalizedTime = _stateLength > 0f ? _stateTime / _stateLength : _stateTime
     };
-
-    public bool IsInTransition(int layerIndex) => false;
-
-    public void Rebind()
-    {
-        _floats.Clear();
-        _ints.Clear();
-        _bools.Clear();
-        _pending.Clear();
-        _state = "";
-        _stateTime = 0f;
-        _stateLength = 0f;
-    }
 
     /// <summary>Stand-in only: setting trigger enters state stateName, which lasts length seconds.</summary>
     public void AddState(string trigger, string stateName, float length) => _states[StringToHash(trigger)] = (stateName, length);

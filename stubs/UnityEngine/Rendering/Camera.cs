@@ -10,31 +10,22 @@ public class Camera : Behaviour
 {
     public float fieldOfView = 60f;
     public float nearClipPlane = 0.3f;
-    public float farClipPlane = 1000f;
     public bool orthographic;
     public float orthographicSize = 5f;
-    public float depth;
-    public int cullingMask = -1;
-    public Color backgroundColor = new(0.192f, 0.302f, 0.475f, 0f);
 
     private float _aspect = -1f;
 
     /// <summary>The first enabled camera tagged MainCamera in the scene.</summary>
     public static Camera main => FindObjectsByType<Camera>(FindObjectsSortMode.None).FirstOrDefault(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
 
-    public static Camera[] allCameras => FindObjectsByType<Camera>(FindObjectsSortMode.None).Where(c => c.isActiveAndEnabled).ToArray();
-
     public int pixelWidth => Screen.width;
     public int pixelHeight => Screen.height;
-    public Rect pixelRect => new(0f, 0f, pixelWidth, pixelHeight);
 
     public float aspect
     {
         get => _aspect > 0f ? _aspect : pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f;
         set => _aspect = value;
     }
-
-    public void ResetAspect() => _aspect = -1f;
 
     /// <summary>Half extents of the view at distance 1 (perspective) or of the whole view (orthographic).</summary>
     private Vector2 HalfView => orthographic
@@ -66,7 +57,6 @@ public class Camera : Behaviour
 
     public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
     public Vector3 ScreenToViewportPoint(Vector3 position) => new(position.x / pixelWidth, position.y / pixelHeight, position.z);
-    public Vector3 ViewportToScreenPoint(Vector3 position) => new(position.x * pixelWidth, position.y * pixelHeight, position.z);
 
     /// <summary>A ray from the near plane through the viewport point.</summary>
     public Ray ViewportPointToRay(Vector3 position)
@@ -75,6 +65,4 @@ public class Camera : Behaviour
         Vector3 direction = orthographic ? transform.forward : near - transform.position;
         return new Ray(near, direction);
     }
-
-    public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
 }

@@ -33,12 +33,7 @@ public class Shader : Object
     }
 
     public static void SetGlobalFloat(string name, float value) => Globals[PropertyToID(name)] = value;
-    public static void SetGlobalFloat(int nameID, float value) => Globals[nameID] = value;
-    public static void SetGlobalInt(string name, int value) => Globals[PropertyToID(name)] = (float)value;
     public static void SetGlobalVector(string name, Vector4 value) => Globals[PropertyToID(name)] = value;
-    public static void SetGlobalVector(int nameID, Vector4 value) => Globals[nameID] = value;
-    public static void SetGlobalColor(string name, Color value) => Globals[PropertyToID(name)] = (Vector4)value;
-    public static void SetGlobalColor(int nameID, Color value) => Globals[nameID] = (Vector4)value;
     public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
     public static float GetGlobalFloat(int nameID) => Globals.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
     public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
@@ -51,44 +46,17 @@ public class MaterialPropertyBlock
 {
     internal readonly Dictionary<int, object> Values = new();
 
-    public bool isEmpty => Values.Count == 0;
-    public void Clear() => Values.Clear();
     public void SetFloat(string name, float value) => Values[Shader.PropertyToID(name)] = value;
-    public void SetFloat(int nameID, float value) => Values[nameID] = value;
     public void SetInt(string name, int value) => Values[Shader.PropertyToID(name)] = (float)value;
-    public void SetInt(int nameID, int value) => Values[nameID] = (float)value;
-    public void SetVector(string name, Vector4 value) => Values[Shader.PropertyToID(name)] = value;
-    public void SetVector(int nameID, Vector4 value) => Values[nameID] = value;
-    public void SetColor(string name, Color value) => Values[Shader.PropertyToID(name)] = (Vector4)value;
     public void SetColor(int nameID, Color value) => Values[nameID] = (Vector4)value;
-    public void SetTexture(string name, Texture value) => Values[Shader.PropertyToID(name)] = value;
-    public void SetTexture(int nameID, Texture value) => Values[nameID] = value;
-    public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-    public float GetFloat(int nameID) => Values.TryGetValue(nameID, out object v) && v is float f ? f : 0f;
-    public int GetInt(string name) => (int)GetFloat(name);
-    public int GetInt(int nameID) => (int)GetFloat(nameID);
-    public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
     public Vector4 GetVector(int nameID) => Values.TryGetValue(nameID, out object v) && v is Vector4 f ? f : Vector4.zero;
-    public Color GetColor(string name) => GetVector(name);
     public Color GetColor(int nameID) => GetVector(nameID);
-    public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-    public Texture GetTexture(int nameID) => Values.TryGetValue(nameID, out object v) ? v as Texture : null;
-
-    internal void CopyFrom(MaterialPropertyBlock other)
-    {
-        Values.Clear();
-        foreach (KeyValuePair<int, object> pair in other.Values)
-        {
-            Values[pair.Key] = pair.Value;
-        }
-    }
 }
 
 public class Material : Object
 {
     private static readonly int ColorId = Shader.PropertyToID("_Color");
     private static readonly int BaseColorId = Shader.PropertyToID("_BaseColor");
-    private static readonly int MainTexId = Shader.PropertyToID("_MainTex");
 
     private readonly MaterialPropertyBlock _values = new();
     private readonly HashSet<string> _keywords = new();
@@ -99,18 +67,8 @@ public class Material : Object
         name = shader != null ? shader.name : "";
     }
 
-    public Material(Material source)
-    {
-        shader = source.shader;
-        name = source.name;
-        renderQueue = source.renderQueue;
-        _values.CopyFrom(source._values);
-        _keywords.UnionWith(source._keywords);
-    }
-
     public Shader shader { get; set; }
     public int renderQueue { get; set; } = 2000;
-    public string[] shaderKeywords => new List<string>(_keywords).ToArray();
 
     /// <summary>_Color, which _BaseColor (URP) mirrors; white until set.</summary>
     public Color color
@@ -123,39 +81,14 @@ public class Material : Object
         }
     }
 
-    public Texture mainTexture
-    {
-        get => GetTexture(MainTexId);
-        set => SetTexture(MainTexId, value);
-    }
-
     /// <summary>Every property exists on the stand-in shaders.</summary>
     public bool HasProperty(string name) => true;
-    public bool HasProperty(int nameID) => true;
 
     public void SetFloat(string name, float value) => _values.SetFloat(name, value);
-    public void SetFloat(int nameID, float value) => _values.SetFloat(nameID, value);
     public void SetInt(string name, int value) => _values.SetInt(name, value);
-    public void SetInt(int nameID, int value) => _values.SetInt(nameID, value);
-    public void SetInteger(string name, int value) => _values.SetInt(name, value);
-    public void SetVector(string name, Vector4 value) => _values.SetVector(name, value);
-    public void SetVector(int nameID, Vector4 value) => _values.SetVector(nameID, value);
-    public void SetColor(string name, Color value) => _values.SetColor(name, value);
     public void SetColor(int nameID, Color value) => _values.SetColor(nameID, value);
-    public void SetTexture(string name, Texture value) => _values.SetTexture(name, value);
-    public void SetTexture(int nameID, Texture value) => _values.SetTexture(nameID, value);
-    public float GetFloat(string name) => _values.GetFloat(name);
-    public float GetFloat(int nameID) => _values.GetFloat(nameID);
-    public int GetInt(string name) => _values.GetInt(name);
-    public int GetInt(int nameID) => _values.GetInt(nameID);
-    public Vector4 GetVector(string name) => _values.GetVector(name);
-    public Vector4 GetVector(int nameID) => _values.GetVector(nameID);
-    public Color GetColor(string name) => _values.GetColor(name);
     public Color GetColor(int nameID) => _values.GetColor(nameID);
-    public Texture GetTexture(string name) => _values.GetTexture(name);
-    public Texture GetTexture(int nameID) => _values.GetTexture(nameID);
 
     public void EnableKeyword(string keyword) => _keywords.Add(keyword);
     public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-    public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
 }

@@ -10,7 +10,6 @@ namespace UnityEngine;
 public struct CombineInstance
 {
     public Mesh mesh { get; set; }
-    public int subMeshIndex { get; set; }
     public Matrix4x4 transform { get; set; }
 }
 
@@ -24,8 +23,6 @@ public class Mesh : Object
     public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
     public Bounds bounds { get; set; }
     public int vertexCount => _vertices.Length;
-    public int subMeshCount => 1;
-    public bool isReadable => true;
 
     /// <summary>Copies in and out, as Unity's arrays are; setting the vertices recalculates the bounds.</summary>
     public Vector3[] vertices
@@ -36,37 +33,6 @@ public class Mesh : Object
             _vertices = value != null ? (Vector3[])value.Clone() : Array.Empty<Vector3>();
             RecalculateBounds();
         }
-    }
-
-    public Vector3[] normals
-    {
-        get => (Vector3[])_normals.Clone();
-        set => _normals = value != null ? (Vector3[])value.Clone() : Array.Empty<Vector3>();
-    }
-
-    public Vector2[] uv
-    {
-        get => (Vector2[])_uv.Clone();
-        set => _uv = value != null ? (Vector2[])value.Clone() : Array.Empty<Vector2>();
-    }
-
-    public int[] triangles
-    {
-        get => (int[])_triangles.Clone();
-        set => _triangles = value != null ? (int[])value.Clone() : Array.Empty<int>();
-    }
-
-    public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-    public void SetTriangles(int[] inTriangles, int submesh) => triangles = inTriangles;
-    public int[] GetTriangles(int submesh) => triangles;
-
-    public void Clear()
-    {
-        _vertices = Array.Empty<Vector3>();
-        _normals = Array.Empty<Vector3>();
-        _uv = Array.Empty<Vector2>();
-        _triangles = Array.Empty<int>();
-        bounds = default;
     }
 
     public void RecalculateBounds()
@@ -84,22 +50,6 @@ public class Mesh : Object
         }
 
         bounds = b;
-    }
-
-    /// <summary>Face normals averaged at each vertex.</summary>
-    public void RecalculateNormals()
-    {
-        var n = new Vector3[_vertices.Length];
-        for (int i = 0; i + 2 < _triangles.Length; i += 3)
-        {
-            int a = _triangles[i], b = _triangles[i + 1], c = _triangles[i + 2];
-            Vector3 face = Vector3.Cross(_vertices[b] - _vertices[a], _vertices[c] - _vertices[a]);
-            n[a] += face;
-            n[b] += face;
-            n[c] += face;
-        }
-
-        _normals = Array.ConvertAll(n, v => v.normalized);
     }
 
     public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true, bool hasLightmapData = false)
@@ -146,34 +96,4 @@ public class Mesh : Object
 public class MeshFilter : Component
 {
     public Mesh sharedMesh;
-    private bool _ownMesh;
-
-    /// <summary>The filter's own copy of its mesh, made on first use, as Unity does.</summary>
-    public Mesh mesh
-    {
-        get
-        {
-            if (!_ownMesh || sharedMesh == null)
-            {
-                var copy = new Mesh();
-                if (sharedMesh != null)
-                {
-                    copy.name = sharedMesh.name + " Instance";
-                    copy.indexFormat = sharedMesh.indexFormat;
-                    copy.CombineMeshes(new[] { new CombineInstance { mesh = sharedMesh } }, true, false);
-                    copy.bounds = sharedMesh.bounds;
-                }
-
-                sharedMesh = copy;
-            }
-
-            _ownMesh = true;
-            return sharedMesh;
-        }
-        set
-        {
-            sharedMesh = value;
-            _ownMesh = true;
-        }
-    }
 }

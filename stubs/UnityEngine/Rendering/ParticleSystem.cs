@@ -14,16 +14,7 @@ public class ParticleSystem : Component
     private bool _isPlaying;
     private bool _isPaused;
     private MinMaxCurve _startLifetime = new(5f);
-    private MinMaxCurve _startSpeed = new(5f);
-    private MinMaxCurve _startSize = new(1f);
-    private float _duration = 5f;
-    private bool _loop = true;
-    private float _simulationSpeed = 1f;
 
-    public bool isPlaying => _isPlaying;
-    public bool isPaused => _isPaused;
-    public bool isStopped => !_isPlaying && !_isPaused;
-    public bool isEmitting => _isPlaying;
     public MainModule main => new(this);
 
     public void Play() => Play(true);
@@ -31,12 +22,6 @@ public class ParticleSystem : Component
     public void Stop() => Stop(true);
     public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) =>
         ForEach(withChildren, p => (p._isPlaying, p._isPaused) = (false, false));
-    public void Pause(bool withChildren = true) => ForEach(withChildren, p => (p._isPlaying, p._isPaused) = (false, true));
-    public void Clear(bool withChildren = true)
-    {
-    }
-
-    public bool IsAlive(bool withChildren = true) => _isPlaying;
 
     private void ForEach(bool withChildren, System.Action<ParticleSystem> action)
     {
@@ -80,10 +65,6 @@ public class ParticleSystem : Component
             constantMax = max;
             curveMultiplier = 1f;
         }
-
-        public float Evaluate(float time) => mode == ParticleSystemCurveMode.TwoConstants ? constantMin + (constantMax - constantMin) * time : constant;
-
-        public static implicit operator MinMaxCurve(float constant) => new(constant);
     }
 
     /// <summary>A view on the system's settings: assigning through a copy changes the system, as in Unity.</summary>
@@ -94,11 +75,5 @@ public class ParticleSystem : Component
         internal MainModule(ParticleSystem system) => _system = system;
 
         public MinMaxCurve startLifetime { get => _system._startLifetime; set => _system._startLifetime = value; }
-        public MinMaxCurve startSpeed { get => _system._startSpeed; set => _system._startSpeed = value; }
-        public MinMaxCurve startSize { get => _system._startSize; set => _system._startSize = value; }
-        public float duration { get => _system._duration; set => _system._duration = value; }
-        public bool loop { get => _system._loop; set => _system._loop = value; }
-        public float simulationSpeed { get => _system._simulationSpeed; set => _system._simulationSpeed = value; }
-        public bool playOnAwake { get => _system.playOnAwake; set => _system.playOnAwake = value; }
     }
 }

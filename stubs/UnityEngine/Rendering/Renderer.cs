@@ -10,12 +10,7 @@ public class Renderer : Component
     public bool enabled = true;
     public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
     public bool receiveShadows = true;
-    public int sortingOrder;
-    public int sortingLayerID;
     private Material[] _sharedMaterials = Array.Empty<Material>();
-    private bool _instanced;
-
-    public bool isVisible => enabled && gameObject.activeInHierarchy;
 
     public Material sharedMaterial
     {
@@ -31,34 +26,6 @@ public class Renderer : Component
         }
     }
 
-    public Material[] sharedMaterials
-    {
-        get => (Material[])_sharedMaterials.Clone();
-        set => _sharedMaterials = value != null ? (Material[])value.Clone() : Array.Empty<Material>();
-    }
-
-    /// <summary>The renderer's own copies of its materials, made on first use, as Unity does.</summary>
-    public Material material
-    {
-        get => materials.Length > 0 ? _sharedMaterials[0] : null;
-        set => sharedMaterial = value;
-    }
-
-    public Material[] materials
-    {
-        get
-        {
-            if (!_instanced)
-            {
-                _instanced = true;
-                _sharedMaterials = Array.ConvertAll(_sharedMaterials, m => m != null ? new Material(m) : null);
-            }
-
-            return (Material[])_sharedMaterials.Clone();
-        }
-        set => sharedMaterials = value;
-    }
-
     /// <summary>World bounds: the MeshFilter's mesh bounds placed by the transform, else a point at the position.</summary>
     public virtual Bounds bounds
     {
@@ -68,10 +35,6 @@ public class Renderer : Component
             return mesh != null ? Collider.ToWorld(transform, mesh.bounds.center, mesh.bounds.size) : new Bounds(transform.position, Vector3.zero);
         }
     }
-
-    public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(_block);
-    public void SetPropertyBlock(MaterialPropertyBlock properties) => _block.CopyFrom(properties);
-    private readonly MaterialPropertyBlock _block = new();
 }
 
 public class MeshRenderer : Renderer

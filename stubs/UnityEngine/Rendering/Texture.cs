@@ -5,15 +5,15 @@ using System;
 
 namespace UnityEngine;
 
-public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+public enum TextureFormat { RGBA32 = 4 }
 
-public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
+public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 
 public enum RenderTextureReadWrite { Default, Linear, sRGB }
 
-public enum FilterMode { Point, Bilinear, Trilinear }
+public enum FilterMode { Point, Bilinear }
 
-public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+public enum TextureWrapMode { Repeat, Clamp }
 
 public class Texture : Object
 {
@@ -42,7 +42,6 @@ public class Texture : Object
 
     public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     public TextureWrapMode wrapMode { get; set; }
-    public int anisoLevel { get; set; } = 1;
     public virtual bool isReadable => true;
 
     internal void Resize(int width, int height)
@@ -93,27 +92,13 @@ public class Texture2D : Texture
 
     public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : base(width, height) => format = textureFormat;
 
-    public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain)
-    {
-    }
-
     public TextureFormat format { get; private set; }
 
-    public Color GetPixel(int x, int y) => Read(x, y, 1, 1)[0];
-    public void SetPixel(int x, int y, Color color) => Write(x, y, 1, 1, new[] { color });
-    public Color[] GetPixels() => (Color[])_pixels.Clone();
     public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) => Read(x, y, blockWidth, blockHeight);
     public void SetPixels(Color[] colors) => Write(0, 0, width, height, colors);
-    public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) => Write(x, y, blockWidth, blockHeight, colors);
 
     public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
     {
-    }
-
-    public bool Reinitialize(int width, int height)
-    {
-        Resize(width, height);
-        return true;
     }
 
     /// <summary>Copies the source rectangle of RenderTexture.active to (destX, destY).</summary>
@@ -137,10 +122,6 @@ public class RenderTexture : Texture
     {
     }
 
-    public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : base(width, height)
-    {
-    }
-
     public static RenderTexture active { get; set; }
 
     public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0,
@@ -148,12 +129,6 @@ public class RenderTexture : Texture
         new(width, height, depthBuffer);
 
     public static void ReleaseTemporary(RenderTexture temp)
-    {
-    }
-
-    public bool Create() => true;
-
-    public void Release()
     {
     }
 }
@@ -180,8 +155,6 @@ public static class Graphics
         dest.Write(0, 0, dest.width, dest.height, colors);
     }
 
-    public static void CopyTexture(Texture src, Texture dst) => dst.Write(0, 0, src.width, src.height, src.Read(0, 0, src.width, src.height));
-
     public static void CopyTexture(Texture src, int srcElement, int srcMip, int srcX, int srcY, int srcWidth, int srcHeight,
         Texture dst, int dstElement, int dstMip, int dstX, int dstY) =>
         dst.Write(dstX, dstY, srcWidth, srcHeight, src.Read(srcX, srcY, srcWidth, srcHeight));
@@ -194,11 +167,4 @@ public class Sprite : Object
 
     public Texture2D texture => _texture ??= new Texture2D(1, 1) { name = name };
     public Rect rect => _rect.width > 0f ? _rect : new Rect(0f, 0f, texture.width, texture.height);
-    public Rect textureRect => rect;
-    public Vector2 pivot { get; private set; }
-    public float pixelsPerUnit { get; private set; } = 100f;
-    public Bounds bounds => new(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
-
-    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-        new() { _texture = texture, _rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
 }

@@ -55,17 +55,6 @@ namespace UnityEngine.UIElements
             element.RegisterCallback(callback);
             return true;
         }
-
-        public static bool UnregisterValueChangedCallback<T>(this INotifyValueChanged<T> control, EventCallback<ChangeEvent<T>> callback)
-        {
-            if (control is not VisualElement element)
-            {
-                return false;
-            }
-
-            element.UnregisterCallback(callback);
-            return true;
-        }
     }
 
     public abstract class BaseField<TValueType> : VisualElement, INotifyValueChanged<TValueType>
@@ -178,7 +167,7 @@ namespace UnityEngine.UIElements
         }
     }
 
-    public enum ScrollViewMode { Vertical, Horizontal, VerticalAndHorizontal }
+    public enum ScrollViewMode { Vertical, Horizontal }
 
     public class ScrollView : VisualElement
     {
@@ -204,22 +193,17 @@ namespace UnityEngine.UIElements
         public ScrollViewMode mode { get; set; }
         public VisualElement contentViewport { get; }
         public override VisualElement contentContainer => _content ?? this;
-        public Vector2 scrollOffset { get; set; }
-        public void ScrollTo(VisualElement child) { }
     }
 
     public class Image : VisualElement
     {
         public Image() => AddToClassList("unity-image");
         public Texture image { get; set; }
-        public Sprite sprite { get; set; }
-        public Color tintColor { get; set; } = Color.white;
         public ScaleMode scaleMode { get; set; }
     }
 
     public class TemplateContainer : VisualElement
     {
-        public TemplateContainer() { }
         public TemplateContainer(string templateId) => this.templateId = templateId;
         public string templateId { get; }
     }

@@ -15,19 +15,11 @@ namespace UnityEngine.UIElements
     {
         public IEventHandler target { get; set; }
         public IEventHandler currentTarget { get; internal set; }
-        public long timestamp { get; } = Environment.TickCount64;
         public virtual bool bubbles => true;
         public bool isPropagationStopped { get; private set; }
         public bool isImmediatePropagationStopped { get; private set; }
         public void StopPropagation() => isPropagationStopped = true;
 
-        public void StopImmediatePropagation()
-        {
-            isPropagationStopped = true;
-            isImmediatePropagationStopped = true;
-        }
-
-        public void PreventDefault() { }
         public virtual void Dispose() { }
     }
 
@@ -139,14 +131,6 @@ namespace UnityEngine.UIElements
             if (manipulator != null)
             {
                 manipulator.target = element;
-            }
-        }
-
-        public static void RemoveManipulator(this VisualElement element, IManipulator manipulator)
-        {
-            if (manipulator != null)
-            {
-                manipulator.target = null;
             }
         }
     }

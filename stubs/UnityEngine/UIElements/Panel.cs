@@ -125,10 +125,7 @@ namespace UnityEngine.UIElements
         bool isActive { get; }
         void Resume();
         void Pause();
-        void ExecuteLater(long delayMs);
         IVisualElementScheduledItem StartingIn(long delayMs);
-        IVisualElementScheduledItem Every(long intervalMs);
-        IVisualElementScheduledItem Until(Func<bool> stopCondition);
     }
 
     // Runs on the frame loop once due (real time, ms), only while its element is on a panel, as Unity's does.
@@ -168,28 +165,10 @@ namespace UnityEngine.UIElements
             All.Remove(this);
         }
 
-        public void ExecuteLater(long delayMs)
-        {
-            _delay = delayMs;
-            Resume();
-        }
-
         public IVisualElementScheduledItem StartingIn(long delayMs)
         {
             _delay = delayMs;
             _due = Now + delayMs;
-            return this;
-        }
-
-        public IVisualElementScheduledItem Every(long intervalMs)
-        {
-            _interval = intervalMs;
-            return this;
-        }
-
-        public IVisualElementScheduledItem Until(Func<bool> stopCondition)
-        {
-            _until = stopCondition;
             return this;
         }
 
@@ -254,20 +233,15 @@ namespace UnityEngine.UIElements
     {
         public float lineWidth { get; set; } = 1f;
         public Color strokeColor { get; set; } = Color.black;
-        public Color fillColor { get; set; } = Color.white;
         public void BeginPath() { }
-        public void ClosePath() { }
         public void MoveTo(Vector2 pos) { }
         public void LineTo(Vector2 pos) { }
         public void Stroke() { }
-        public void Fill() { }
         public void Dispose() { }
     }
 
     public class MeshGenerationContext
     {
-        internal MeshGenerationContext(VisualElement element) => visualElement = element;
-        public VisualElement visualElement { get; }
         public Painter2D painter2D { get; } = new Painter2D();
     }
 }

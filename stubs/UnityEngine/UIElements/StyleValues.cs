@@ -6,11 +6,11 @@ using System.Collections.Generic;
 namespace UnityEngine.UIElements
 {
     // Null comes first so that an unset inline value (the default) reads as StyleKeyword.Null, as in Unity.
-    public enum StyleKeyword { Null, Undefined, Auto, None, Initial }
+    public enum StyleKeyword { Null, Undefined, Auto }
     public enum DisplayStyle { Flex, None }
     public enum Visibility { Visible, Hidden }
     public enum Position { Relative, Absolute }
-    public enum Align { Auto, FlexStart, Center, FlexEnd, Stretch }
+    public enum Align { Auto, FlexStart, Center }
     public enum FlexDirection { Column, ColumnReverse, Row, RowReverse }
     public enum PickingMode { Position, Ignore }
     public enum LengthUnit { Pixel, Percent }
@@ -29,7 +29,6 @@ namespace UnityEngine.UIElements
         }
 
         public static Length Percent(float value) => new Length(value, LengthUnit.Percent);
-        public static implicit operator Length(float value) => new Length(value);
         internal float Resolve(float parentSize) => unit == LengthUnit.Percent ? parentSize * value / 100f : value;
         public override string ToString() => unit == LengthUnit.Percent ? $"{value}%" : $"{value}px";
     }
@@ -53,7 +52,6 @@ namespace UnityEngine.UIElements
             this.keyword = keyword;
         }
 
-        public static implicit operator StyleLength(float v) => new StyleLength(v);
         public static implicit operator StyleLength(Length v) => new StyleLength(v);
         public static implicit operator StyleLength(StyleKeyword k) => new StyleLength(k);
 
@@ -72,14 +70,7 @@ namespace UnityEngine.UIElements
             keyword = StyleKeyword.Undefined;
         }
 
-        public StyleFloat(StyleKeyword keyword)
-        {
-            value = 0f;
-            this.keyword = keyword;
-        }
-
         public static implicit operator StyleFloat(float v) => new StyleFloat(v);
-        public static implicit operator StyleFloat(StyleKeyword k) => new StyleFloat(k);
     }
 
     public struct StyleColor
@@ -114,14 +105,7 @@ namespace UnityEngine.UIElements
             keyword = StyleKeyword.Undefined;
         }
 
-        public StyleEnum(StyleKeyword keyword)
-        {
-            value = default;
-            this.keyword = keyword;
-        }
-
         public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T>(v);
-        public static implicit operator StyleEnum<T>(StyleKeyword k) => new StyleEnum<T>(k);
         public static bool operator ==(StyleEnum<T> a, StyleEnum<T> b) => a.Equals(b);
         public static bool operator !=(StyleEnum<T> a, StyleEnum<T> b) => !a.Equals(b);
 
@@ -156,15 +140,6 @@ namespace UnityEngine.UIElements
 
         public StyleBackground(Texture2D v) : this(Background.FromTexture2D(v)) { }
         public StyleBackground(Sprite v) : this(Background.FromSprite(v)) { }
-
-        public StyleBackground(StyleKeyword keyword)
-        {
-            value = default;
-            this.keyword = keyword;
-        }
-
-        public static implicit operator StyleBackground(Background v) => new StyleBackground(v);
-        public static implicit operator StyleBackground(StyleKeyword k) => new StyleBackground(k);
     }
 
     public interface IStyle
@@ -187,7 +162,6 @@ namespace UnityEngine.UIElements
         StyleLength marginBottom { get; set; }
         StyleBackground backgroundImage { get; set; }
         StyleColor backgroundColor { get; set; }
-        StyleColor color { get; set; }
         StyleColor unityBackgroundImageTintColor { get; set; }
     }
 
@@ -211,7 +185,6 @@ namespace UnityEngine.UIElements
         public StyleLength marginBottom { get; set; }
         public StyleBackground backgroundImage { get; set; }
         public StyleColor backgroundColor { get; set; }
-        public StyleColor color { get; set; }
         public StyleColor unityBackgroundImageTintColor { get; set; }
     }
 
@@ -219,14 +192,8 @@ namespace UnityEngine.UIElements
     {
         DisplayStyle display { get; }
         Visibility visibility { get; }
-        float opacity { get; }
         float width { get; }
         float height { get; }
-        float left { get; }
-        float top { get; }
-        Color color { get; }
-        Color backgroundColor { get; }
-        Color unityBackgroundImageTintColor { get; }
     }
 
     // Values come from the inline style (no style sheets); sizes from the element's layout box.
@@ -237,14 +204,7 @@ namespace UnityEngine.UIElements
         private IStyle Style => _owner.style;
         public DisplayStyle display => Style.display.Or(DisplayStyle.Flex);
         public Visibility visibility => Style.visibility.Or(Visibility.Visible);
-        public float opacity => Style.opacity.keyword == StyleKeyword.Undefined ? Style.opacity.value : 1f;
         public float width => _owner.layout.width;
         public float height => _owner.layout.height;
-        public float left => _owner.layout.x;
-        public float top => _owner.layout.y;
-        public Color color => Style.color.keyword == StyleKeyword.Undefined ? Style.color.value : Color.black;
-        public Color backgroundColor => Style.backgroundColor.keyword == StyleKeyword.Undefined ? Style.backgroundColor.value : Color.clear;
-        public Color unityBackgroundImageTintColor =>
-            Style.unityBackgroundImageTintColor.keyword == StyleKeyword.Undefined ? Style.unityBackgroundImageTintColor.value : Color.white;
     }
 }

@@ -57,13 +57,6 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public bool visible
-        {
-            get => resolvedStyle.visibility == Visibility.Visible;
-            set => style.visibility = value ? Visibility.Visible : Visibility.Hidden;
-        }
-
-        public bool enabledSelf => _enabledSelf;
         public bool enabledInHierarchy => _enabledSelf && (parent == null || parent.enabledInHierarchy);
 
         public void SetEnabled(bool value)
@@ -72,21 +65,13 @@ namespace UnityEngine.UIElements
             EnableInClassList("unity-disabled", !value);
         }
 
-        public void Focus() { }
         public void MarkDirtyRepaint() { }
 
         // ---- children (through contentContainer, like Unity) ----
-        public IEnumerable<VisualElement> children => contentContainer._children;
         public IEnumerable<VisualElement> Children() => contentContainer._children;
-        public int childCount => contentContainer._children.Count;
-        public VisualElement this[int index] => contentContainer._children[index];
-        public VisualElement ElementAt(int index) => this[index];
-        public int IndexOf(VisualElement element) => contentContainer._children.IndexOf(element);
-        public bool Contains(VisualElement child) => child != null && child.parent == contentContainer;
         public void Add(VisualElement child) => contentContainer.hierarchy.Add(child);
         public void Insert(int index, VisualElement child) => contentContainer.hierarchy.Insert(index, child);
         public void Remove(VisualElement child) => contentContainer.hierarchy.Remove(child);
-        public void RemoveAt(int index) => contentContainer.hierarchy.RemoveAt(index);
         public void Clear() => contentContainer.hierarchy.Clear();
         public void RemoveFromHierarchy() => parent?.hierarchy.Remove(this);
 
@@ -99,24 +84,10 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public void SendToBack()
-        {
-            if (parent != null)
-            {
-                parent._children.Remove(this);
-                parent._children.Insert(0, this);
-            }
-        }
-
         public readonly struct Hierarchy
         {
             private readonly VisualElement _owner;
             internal Hierarchy(VisualElement owner) => _owner = owner;
-            public VisualElement parent => _owner.parent;
-            public int childCount => _owner._children.Count;
-            public VisualElement this[int index] => _owner._children[index];
-            public VisualElement ElementAt(int index) => _owner._children[index];
-            public IEnumerable<VisualElement> Children() => _owner._children;
             public void Add(VisualElement child) => Insert(_owner._children.Count, child);
 
             public void Insert(int index, VisualElement child)
@@ -142,8 +113,6 @@ namespace UnityEngine.UIElements
                 child.parent = null;
             }
 
-            public void RemoveAt(int index) => Remove(_owner._children[index]);
-
             public void Clear()
             {
                 foreach (var child in _owner._children)
@@ -165,10 +134,6 @@ namespace UnityEngine.UIElements
         }
 
         public void RemoveFromClassList(string className) => _classes.Remove(className);
-        public bool ClassListContains(string className) => _classes.Contains(className);
-        public void ClearClassList() => _classes.Clear();
-        public IEnumerable<string> GetClasses() => _classes;
-        public void ToggleInClassList(string className) => EnableInClassList(className, !ClassListContains(className));
 
         public void EnableInClassList(string className, bool enable)
         {
@@ -184,9 +149,7 @@ namespace UnityEngine.UIElements
 
         // ---- queries: this element and its descendants, depth first ----
         public UQueryBuilder<T> Query<T>(string name = null, params string[] classes) where T : VisualElement => new UQueryBuilder<T>(this, name, classes);
-        public UQueryBuilder<VisualElement> Query(string name = null, params string[] classes) => Query<VisualElement>(name, classes);
         public T Q<T>(string name = null, params string[] classes) where T : VisualElement => Query<T>(name, classes).First();
-        public VisualElement Q(string name = null, params string[] classes) => Q<VisualElement>(name, classes);
 
         internal void Collect<T>(List<T> into, string name, string[] classes) where T : VisualElement
         {
@@ -397,24 +360,6 @@ namespace UnityEngine.UIElements
 
         // ---- stand-in only: what the host and tests drive ----
 
-        // Shown: this element and its ancestors have display != None and visibility != Hidden, and it is on a
-        // panel (its document is enabled and active).
-        public bool IsShown
-        {
-            get
-            {
-                for (var e = this; e != null; e = e.parent)
-                {
-                    if (e._style.display == DisplayStyle.None || e._style.visibility == Visibility.Hidden)
-                    {
-                        return false;
-                    }
-                }
-
-                return panel != null;
-            }
-        }
-
         // A click as a pointer would make it: a ClickEvent at the element's centre, bubbling. A Button invokes
         // clicked and a Toggle flips its value from that event. Disabled elements get nothing.
         public void SimulateClick()
@@ -471,15 +416,6 @@ namespace UnityEngine.UIElements
         }
 
         public T First() => ToList().FirstOrDefault();
-        public T Last() => ToList().LastOrDefault();
-
-        public void ForEach(Action<T> action)
-        {
-            foreach (var element in ToList())
-            {
-                action(element);
-            }
-        }
     }
 
     public static class PointerId

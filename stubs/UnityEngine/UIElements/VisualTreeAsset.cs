@@ -228,8 +228,6 @@ namespace UnityEngine.UIElements
     public sealed class VisualElementStyleSheetSet
     {
         private readonly List<StyleSheet> _sheets = new();
-        public int count => _sheets.Count;
-        public StyleSheet this[int index] => _sheets[index];
 
         public void Add(StyleSheet styleSheet)
         {
@@ -238,9 +236,5 @@ namespace UnityEngine.UIElements
                 _sheets.Add(styleSheet);
             }
         }
-
-        public bool Remove(StyleSheet styleSheet) => _sheets.Remove(styleSheet);
-        public bool Contains(StyleSheet styleSheet) => _sheets.Contains(styleSheet);
-        public void Clear() => _sheets.Clear();
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for ModestTree.Log (Zenject's bundled ModestTree utilities).
-using System.Diagnostics;
 
 namespace ModestTree
 {
@@ -10,11 +9,6 @@ namespace ModestTree
     public static class Log
     {
         public static void Info(string message, params object[] args) => UnityEngine.Debug.Log(Format(message, args));
-
-        [Conditional("ZEN_LOGGING")]
-        public static void Debug(string message, params object[] args) => UnityEngine.Debug.Log(Format(message, args));
-
-        public static void Trace(string message, params object[] args) => UnityEngine.Debug.Log(Format(message, args));
 
         public static void Warn(string message, params object[] args) => UnityEngine.Debug.LogWarning(Format(message, args));
 
