@@ -73,5 +73,33 @@ namespace UnityEngine
         }
 
         public bool isActiveAndEnabled => _enabled && !_destroyed && _gameObject != null && _gameObject.activeInHierarchy;
+
+        /// <summary>
+        /// For stand-ins that move on their own (NavMeshAgent, Animator): from this call on,
+        /// EngineStep runs once a frame after the MonoBehaviours' Update, while active and enabled.
+        /// </summary>
+        internal void StepEachFrame()
+        {
+            EngineLoop.OnUpdate -= Step;
+            EngineLoop.OnUpdate += Step;
+        }
+
+        internal virtual void EngineStep()
+        {
+        }
+
+        internal override void EngineDestroy() => EngineLoop.OnUpdate -= Step;
+
+        private void Step()
+        {
+            if (_destroyed)
+            {
+                EngineLoop.OnUpdate -= Step;
+            }
+            else if (isActiveAndEnabled)
+            {
+                EngineStep();
+            }
+        }
     }
 }

@@ -90,27 +90,10 @@ public class NavMeshAgent : Behaviour
         return isOnNavMesh;
     }
 
-    internal override void EngineAwake()
+    internal override void EngineAwake() => StepEachFrame();
+
+    internal override void EngineStep()
     {
-        EngineLoop.OnUpdate -= Step;
-        EngineLoop.OnUpdate += Step;
-    }
-
-    internal override void EngineDestroy() => EngineLoop.OnUpdate -= Step;
-
-    private void Step()
-    {
-        if (_destroyed)
-        {
-            EngineLoop.OnUpdate -= Step;
-            return;
-        }
-
-        if (!isActiveAndEnabled)
-        {
-            return;
-        }
-
         Vector3 position = transform.position;
         Vector3 toTarget = _destination - position;
         float distance = toTarget.magnitude;

@@ -98,27 +98,10 @@ public class Animator : Behaviour
         list.Add((methodName, delaySeconds));
     }
 
-    internal override void EngineAwake()
+    internal override void EngineAwake() => StepEachFrame();
+
+    internal override void EngineStep()
     {
-        EngineLoop.OnUpdate -= Step;
-        EngineLoop.OnUpdate += Step;
-    }
-
-    internal override void EngineDestroy() => EngineLoop.OnUpdate -= Step;
-
-    private void Step()
-    {
-        if (_destroyed)
-        {
-            EngineLoop.OnUpdate -= Step;
-            return;
-        }
-
-        if (!isActiveAndEnabled)
-        {
-            return;
-        }
-
         float dt = Time.deltaTime * speed;
         _clock += dt;
         _stateTime += dt;
