@@ -55,7 +55,7 @@ namespace Zenject
 
     /// <summary>
     /// The fluent binder returned by Bind*: pick the concrete type (To), the source (From*), the
-    /// scope (As*), and NonLazy / WithId / WithArguments / When*. Every call returns the binder.
+    /// scope (As*), and NonLazy. Every call returns the binder.
     /// </summary>
     public class FromBinder
     {

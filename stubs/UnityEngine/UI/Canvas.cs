@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Canvas, CanvasGroup (UnityEngine.UIModule) and RectTransform
+// Stand-in for UnityEngine's Canvas (UnityEngine.UIModule) and RectTransform
 // (UnityEngine.CoreModule): they keep their values; nothing is laid out or drawn.
 namespace UnityEngine;
 

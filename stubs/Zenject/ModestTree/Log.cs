@@ -3,8 +3,7 @@
 namespace ModestTree
 {
     /// <summary>
-    /// Info, Trace, Warn and Error go to UnityEngine.Debug, as in Zenject; Debug is compiled out
-    /// unless the caller defines ZEN_LOGGING.
+    /// Info, Warn and Error go to UnityEngine.Debug, as in Zenject.
     /// </summary>
     public static class Log
     {
