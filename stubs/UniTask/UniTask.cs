@@ -1,4 +1,4 @@
-// Stand-in for UniTask's UniTask, UniTask<T> and UniTaskVoid (Cysharp.Threading.Tasks): awaitables completed on the player loop.
+// Stand-in for UniTask's UniTask and UniTaskVoid (Cysharp.Threading.Tasks): awaitables completed on the player loop.
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
