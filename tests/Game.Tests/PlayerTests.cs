@@ -76,9 +76,9 @@ namespace Game.Tests
             var controller = player.GetComponent<CharacterController>();
 
             play.Do("press Space", "5");
-            Assert.True(player.transform.position.y > 0.5f);
+            Assert.True(player.transform.position.y > -199.5f);
             play.Do("90");
-            Assert.Equal(0f, player.transform.position.y, 2);
+            Assert.Equal(-200f, player.transform.position.y, 2);
             Assert.True(controller.isGrounded);
 
             play.Do("press LeftControl");
@@ -99,7 +99,7 @@ namespace Game.Tests
             var ui = play.Do("press I", "axis Vertical 1 30", "axis \"Mouse X\" 3 5", "ui");
             Assert.Contains("inventory-window", ui);
             Assert.DoesNotContain("[CrosshairView]", ui);
-            Assert.Equal(0f, play.Host.Scene.Player.transform.position.magnitude, 3);
+            Assert.Equal(new Vector3(0f, -200f, 0f), play.Host.Scene.Player.transform.position);
             Assert.Equal(0f, play.Host.Scene.Player.transform.eulerAngles.y);
 
             Assert.Contains("[CrosshairView]", play.Do("press I", "ui"));

@@ -34,9 +34,10 @@ namespace Game.Tests
             var ui = play.Do("10", "ui");
             Assert.Contains("tracker-quest-name \"Welcome to the tavern\"", ui);
             Assert.Contains("- \"Talk to Lilith\"\n            - \"0/1\"", ui.Replace("\r", ""));
-            // Lilith (270 degrees) is off screen, then 30 degrees right of the view, then ahead.
+            // Lilith (270 degrees) is off screen, then 30 degrees right of the view, then ahead; the
+            // view looks a little down, as her middle stands at the bottom edge of a level view.
             Assert.Null(play.Host.Find("quest-marker"));
-            play.Do("axis \"Mouse X\" 3 40");
+            play.Do("axis \"Mouse Y\" -1 2", "axis \"Mouse X\" 3 40");
             var right = play.Host.Find("quest-marker").parent.style.left.value.value;
             play.Do("axis \"Mouse X\" 3 5");
             var ahead = play.Host.Find("quest-marker").parent.style.left.value.value;

@@ -96,7 +96,7 @@ namespace Game.Tests
 
             play.Do("120");
             Assert.True(Vector3.Distance(start, rat.transform.position) > 0.1f);
-            Assert.Equal(0.02f, rat.transform.position.y, 2);
+            Assert.Equal(-199.98f, rat.transform.position.y, 2);
             Assert.True(movement.CurrentSpeed > 0f);
             Assert.NotEqual(Quaternion.identity, legs.localRotation);
 

@@ -92,6 +92,7 @@ namespace Game.Tests
             var domain = container.Resolve<OrderStationDomain>();
             var table = Table(play);
             container.Resolve<IQuestService>().ActivateQuest(Id("Q_Kitchen"));
+            container.Resolve<IQuestService>().AddObjectiveProgress(Id("Q_Kitchen"), Id("OBJ_Kitchen_Cook"), 1);
             container.Resolve<ICurrencyInventoryService>().AddCurrency(Id("INV_Player"), new CurrencyAmount(Id("C_Salad"), 3));
             OrderDishDeliveredSignal? delivered = null;
             container.Resolve<SignalBus>().Subscribe<OrderDishDeliveredSignal>(s => delivered = s);
@@ -115,15 +116,13 @@ namespace Game.Tests
             Assert.Contains("- \"+\"\n      - \"8 монет\"", ui.Replace("\r", ""));
             Assert.Equal("EmptyPlate(Clone)", TableView().CurrentDish?.name);
 
-            Elapse(table);
-            play.Do("5");
-            var clean = container.Resolve<IQuestService>().GetQuest(Id("Q_Kitchen")).Objectives.Find(o => o.Type == Db.Quests.ObjectiveType.Clean);
-            Assert.True(clean.IsCompleted);
-
-            // The plate stands on the table's top.
+            // The plate stands on the table's top: taken at once, within the cleaning, it clears the table.
+            var kitchen = container.Resolve<IQuestService>().GetQuest(Id("Q_Kitchen"));
             Assert.Contains("looking at EmptyPlate(Clone)", play.Do("axis \"Mouse Y\" 1.5 5", "where"));
             play.Do("press E", "5");
             Assert.Null(TableView().CurrentDish);
+            Assert.True(kitchen.Objectives.Find(o => o.Type == Db.Quests.ObjectiveType.Clean).IsCompleted);
+            Assert.Equal(Game.Quests.Domain.QuestStatus.Completed, kitchen.Status);
             Assert.True(Until(play, () => domain.IsWaitingForPlayer(table), 900));
         }
 

@@ -10,6 +10,8 @@ namespace Game.Tests
 {
     public sealed class TeleportTests
     {
+        private static readonly Vector3 Inside = new(0f, -200f, 0f);
+
         [Fact]
         public void TeleportStation_ReachesEachOfItsTargets()
         {
@@ -18,17 +20,17 @@ namespace Game.Tests
             play.Do("axis \"Mouse X\" 3 20");
             for (var i = 0; i < 30 && reached.Count < 2; i++)
             {
-                MoveTo(play, Vector3.zero);
+                MoveTo(play, Inside);
                 Assert.Contains("looking at ST_Teleport", play.Do("1", "where"));
                 play.Do("press E", "30");
                 reached.Add(Position(play));
             }
 
-            Assert.Equal(new HashSet<Vector3> { new(3f, 0f, 3f), new(-20f, 0f, 30f) }, reached);
+            Assert.Equal(new HashSet<Vector3> { new(3f, -200f, 3f), new(-20f, 0f, 30f) }, reached);
 
             // A target without a point is no candidate: the pick is among the points found.
             GameObject.Find("TeleportTavernaHall").SetActive(false);
-            MoveTo(play, Vector3.zero);
+            MoveTo(play, Inside);
             play.Do("press E", "30");
             Assert.Equal(new Vector3(-20f, 0f, 30f), Position(play));
         }
@@ -45,32 +47,37 @@ namespace Game.Tests
             }
 
             Assert.Equal(QuestStatus.Completed, welcome.Status);
-            Assert.Equal(new Vector3(-3f, 0f, 3f), Position(play));
+            Assert.Equal(new Vector3(-3f, -200f, 3f), Position(play));
 
             play.Do("axis Vertical 1 30");
             using var again = play.Restart();
             again.Do("1");
-            Assert.Equal(new Vector3(-3f, 0f, 3f), Position(again));
+            Assert.Equal(new Vector3(-3f, -200f, 3f), Position(again));
         }
 
         [Fact]
         public void TavernDoor_ExitLeadsToTheEntranceAndTheEntranceLeadsInside()
         {
             using var play = new Play();
+            var container = play.Host.Scene.Container;
+            Vector3? Marker() => container.Resolve<IQuestMarkerService>().GetMarkerTargetPosition(Quest(play, "Q_Welcome"), container.Resolve<IQuestsBase>());
 
-            // Out through the side of the inside volume (z = 8): put down at the entrance (z = 11).
+            // Out through the side of the inside volume (z = 8): put down at the entrance (z = 11),
+            // outside; Lilith, inside, is marked at the entrance, which the player faces.
             play.Do("axis Vertical 1 115");
             Assert.InRange(Position(play).z, 11f, 13f);
-            // On into the entrance trigger (z = 13.5): put down inside (z = 6).
-            play.Do("axis Vertical 1 30");
-            Assert.InRange(Position(play).z, 6f, 8f);
+            Assert.Equal(0f, Position(play).y);
+            Assert.Equal(new Vector3(0f, 1f, 14f), Marker());
+            Assert.NotNull(play.Host.Find("quest-marker"));
+            // Turned round, towards Lilith's side, the entrance is behind: no marker.
+            play.Do("axis \"Mouse X\" 3 30");
+            Assert.Null(play.Host.Find("quest-marker"));
 
-            // The location service counts as inside what lies below y = -150: a target there is
-            // marked at the entrance for a player outside it.
-            var container = play.Host.Scene.Container;
-            GameObject.Find("NPC_Lilith").transform.position = new Vector3(0f, -200f, 0f);
-            var marker = container.Resolve<IQuestMarkerService>().GetMarkerTargetPosition(Quest(play, "Q_Welcome"), container.Resolve<IQuestsBase>());
-            Assert.Equal(new Vector3(0f, 1f, 14f), marker);
+            // On into the entrance trigger (z = 13.5): put down inside (z = 6), marked on Lilith.
+            play.Do("axis \"Mouse X\" -3 30", "axis Vertical 1 30");
+            Assert.InRange(Position(play).z, 6f, 8f);
+            Assert.Equal(-200f, Position(play).y);
+            Assert.Equal(GameObject.Find("NPC_Lilith").transform.position, Marker());
         }
 
         /// <summary>

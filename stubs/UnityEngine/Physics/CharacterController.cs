@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's CharacterController (UnityEngine.PhysicsModule): Move moves the
-// transform and stands on the plane y = 0 (grounded when the capsule's bottom reaches it); no other
-// collision.
+// transform and stands on the top of the highest non-trigger collider under the capsule (grounded
+// when the capsule's bottom reaches it); no other collision.
 using System;
 
 namespace UnityEngine;
@@ -42,19 +42,40 @@ public class CharacterController : Collider
         }
 
         Vector3 start = transform.position;
-        Vector3 target = start + motion;
-        transform.position = target;
+        float startBottom = bounds.min.y;
+        transform.position = start + motion;
         float bottom = bounds.min.y;
         collisionFlags = CollisionFlags.None;
-        isGrounded = bottom <= 1e-4f;
+        isGrounded = TryFindGround(startBottom, out float ground) && bottom <= ground + 1e-4f;
         if (isGrounded)
         {
-            transform.position = new Vector3(target.x, target.y - MathF.Min(bottom, 0f), target.z);
+            transform.position += Vector3.up * (ground - bottom);
             collisionFlags = CollisionFlags.Below;
         }
 
         float dt = Time.deltaTime;
         velocity = dt > 0f ? (transform.position - start) / dt : Vector3.zero;
         return collisionFlags;
+    }
+
+    /// <summary>
+    /// The top of the highest non-trigger collider straight under the capsule, no higher than a
+    /// little above where its bottom stood before the move.
+    /// </summary>
+    private bool TryFindGround(float startBottom, out float ground)
+    {
+        const float skin = 0.05f;
+        Vector3 origin = new(transform.position.x, startBottom + skin, transform.position.z);
+        foreach (RaycastHit hit in Physics.RaycastAll(origin, Vector3.down, Mathf.Infinity, Physics.AllLayers, QueryTriggerInteraction.Ignore))
+        {
+            if (hit.collider != this)
+            {
+                ground = hit.point.y;
+                return true;
+            }
+        }
+
+        ground = 0f;
+        return false;
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine's Physics, RaycastHit and QueryTriggerInteraction (UnityEngine.PhysicsModule):
 // rays and shapes tested against the enabled colliders of active scene objects (boxes and spheres by
 // their shape, capsules, character controllers and meshes by their world bounds), honouring layer masks
-// and triggers. There is no ground plane here: only CharacterController stands on y = 0.
+// and triggers. There is no ground plane here: CharacterController stands on the colliders under it.
 using System;
 using System.Collections.Generic;
 

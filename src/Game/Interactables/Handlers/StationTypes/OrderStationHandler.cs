@@ -1172,6 +1172,7 @@ namespace Game.Interactables.Handlers.StationTypes
 			{
 				_stationsWaitingForCleanup.Remove(stationId);
 				data.stationView.SetDish(null);
+				_cleanObjectiveTracker.OnCleanupFinished(stationId);
 
                                 if (_isTavernOpen)
                                 {
@@ -1197,7 +1198,6 @@ namespace Game.Interactables.Handlers.StationTypes
 			Debug.Log($"[{nameof(OrderStationHandler)}] Завершение цикла станции {station.StationId}");
 			
 			_orderDomain.FinishCleaning(station);
-			_cleanObjectiveTracker.OnCleanupFinished(station.StationId);
 			SetStationInteractableState(station, false); // После уборки посуды интерактивность выключается
 			
 			_stationFacade.Save();
