@@ -24,7 +24,7 @@ public class CameraZoom : MonoBehaviour
 
         // Scrolling up lowers distance, moving the camera toward the target along its own view
         // axis.
-        distance -= scroll * Time.deltaTime * speed;
+        distance = Mathf.Max(0f, distance - scroll * Time.deltaTime * speed);
 
         cam.transform.position = target.transform.position - cam.transform.forward * distance;
 
