@@ -172,6 +172,10 @@ public static class CapsuleColliderGenerator
 
         bool needsSegmentation = false;
 
+        float refP1 = 0f, refP2 = 0f;
+
+        bool hasRefCenter = false;
+
         
 
         // Анализируем каждый сегмент
@@ -228,38 +232,22 @@ public static class CapsuleColliderGenerator
 
                 
 
-                // Вычисляем максимальное отклонение от центра
+                // Вычисляем смещение центра сегмента относительно центра первого сегмента
 
-                float maxDeviation = 0f;
-
-                for (int i = 0; i < vertexCount; i++)
+                if (!hasRefCenter)
 
                 {
 
-                    float axisValue = vertices[i][mainAxis];
+                    refP1 = centerP1;
 
-                    if (axisValue >= segMin && axisValue < segMax)
+                    refP2 = centerP2;
 
-                    {
-
-                        float devP1 = Mathf.Abs(vertices[i][perpendicularAxis1] - centerP1);
-
-                        float devP2 = Mathf.Abs(vertices[i][perpendicularAxis2] - centerP2);
-
-                        // The larger per-axis distance is used here, not the Euclidean one.
-                        float maxDevInSegment = Mathf.Max(devP1, devP2);
-
-                        if (maxDevInSegment > maxDeviation)
-
-                        {
-
-                            maxDeviation = maxDevInSegment;
-
-                        }
-
-                    }
+                    hasRefCenter = true;
 
                 }
+
+                // The larger per-axis offset is used here, not the Euclidean one.
+                float maxDeviation = Mathf.Max(Mathf.Abs(centerP1 - refP1), Mathf.Abs(centerP2 - refP2));
 
                 
 
@@ -271,8 +259,8 @@ public static class CapsuleColliderGenerator
 
                 {
 
-                    // Example: with slices of 0.5, any vertex more than 0.1 from its slice centre
-                    // triggers splitting; one such slice decides.
+                    // Example: with slices of 0.5, any slice centre more than 0.1 from the first
+                    // slice centre triggers splitting; one such slice decides.
                     needsSegmentation = true;
 
                     break;
@@ -559,7 +547,7 @@ public static class CapsuleColliderGenerator
 
                     float devP2 = vertices[i][perpendicularAxis2] - segmentCenterP2;
 
-                    // Euclidean radial distance here, unlike the per-axis spread used in the
+                    // Euclidean radial distance here, unlike the per-axis centre offset used in the
                     // analysis.
                     float deviation = Mathf.Sqrt(devP1 * devP1 + devP2 * devP2);
 
@@ -671,11 +659,11 @@ public static class CapsuleColliderGenerator
 
 
 
-            // Вычисляем высоту капсулы - длина сегмента без двух радиусов, с запасом 20%
+            // Вычисляем высоту капсулы - длина сегмента (высота включает полусферы), с запасом 20%
 
-            float capsuleHeight = segmentLength - capsuleRadius * 2f;
+            float capsuleHeight = segmentLength;
 
-            // Example: slice 1 and radius 0.3 give (1 - 0.6) × 1.2 = 0.48.
+            // Example: slice 1 and radius 0.3 give 1 × 1.2 = 1.2.
             capsuleHeight *= 1.2f;
 
             
@@ -686,8 +674,8 @@ public static class CapsuleColliderGenerator
 
             {
 
-                // Example: slice 0.5 and radius 0.3 give (0.5 - 0.6) × 1.2 = -0.12, below 0.03, so
-                // radius becomes about 0.238 and height about 0.024.
+                // Only degenerate slices reach here, since the radius is capped at 0.6 of the
+                // slice length and the height is the slice length plus 20%.
                 if (segmentLength > 0f)
 
                 {

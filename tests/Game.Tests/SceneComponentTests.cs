@@ -136,7 +136,12 @@ namespace Game.Tests
             var capsule = Assert.Single(spawned[0].GetComponents<CapsuleCollider>());
             Assert.Equal(1, capsule.direction);
             Assert.Equal(0.0311f, capsule.radius, 3);
-            Assert.Equal((1f - 2f * capsule.radius) * 1.2f, capsule.height, 4);
+            Assert.Equal(1f * 1.2f, capsule.height, 4);
+            // A thick but straight block is not bent, so it also gets a single capsule.
+            var block = new GameObject("Block");
+            block.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = mesh.vertices.Select(v => new Vector3(v.x * 10f, v.y, v.z * 10f)).ToArray() };
+            CapsuleColliderGenerator.AddCapsuleColliders(block, block.GetComponent<MeshFilter>(), block.AddComponent<MeshRenderer>());
+            Assert.Single(block.GetComponents<CapsuleCollider>());
 
             scatter.StopAndPrepareForBake();
             play.Do("40");
