@@ -187,6 +187,11 @@ namespace Game.Tests
             Assert.Equal((PLAYBACK_STATE.PLAYING, 0f), frames[29]);
             Assert.Equal((PLAYBACK_STATE.PLAYING, 1f), frames[40]);
             Assert.Equal(PLAYBACK_STATE.STOPPED, frames[^1].State);
+
+            // Opening a blocking window mid-walk stops them too.
+            play.Do("axis Vertical 1 10", "press I", "10");
+            Assert.Equal(PLAYBACK_STATE.PLAYING, frames[^12].State);
+            Assert.Equal(PLAYBACK_STATE.STOPPED, frames[^1].State);
         }
 
         [Fact]

@@ -90,10 +90,16 @@ namespace Core.FPC
             // While interacting or behind a blocking window, look, movement, sound and head bob
             // all freeze for the frame.
             if (_playerState == CharacterState.Interacting)
+            {
+                StopFootsteps();
                 return;
+            }
             
             if (_uiBlockingWindowsService.IsAnyBlockingWindowOpen())
+            {
+                StopFootsteps();
                 return;
+            }
             
             if (fpcData.cameraData.cameraCanMove)
                 _moveCameraCommand.Execute();
@@ -110,7 +116,10 @@ namespace Core.FPC
             // The sprint, jump and crouch handlers above still run when movement is disabled; only
             // the actual motion is skipped.
             if (!fpcData.movementData.playerCanMove)
+            {
+                StopFootsteps();
                 return;
+            }
 
             _fpcDataHelper.TargetVelocity = new Vector3(Input.GetAxis("Horizontal"), 0f, Input.GetAxis("Vertical"));
             // Sprint runs before Move so Move reads this frame's sprint flag when choosing speed.
@@ -293,6 +302,12 @@ namespace Core.FPC
                     playerFootsteps.stop(STOP_MODE.ALLOWFADEOUT);
                 }
             }
+        }
+
+        private void StopFootsteps()
+        {
+            if (playerFootsteps.isValid())
+                playerFootsteps.stop(STOP_MODE.ALLOWFADEOUT);
         }
 
         private void OnDestroy()
