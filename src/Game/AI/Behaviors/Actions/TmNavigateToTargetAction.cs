@@ -101,7 +101,7 @@ namespace Game.AI.Behaviors.Actions
             // 4. Вычисляем позицию игрока (если найден) для проверки «одной стороны»
             var hasPlayer = _playerObject != null;
             var playerPos = Vector3.zero;
-            var right = Vector3.zero;
+            var axis = Vector3.zero;
             var playerOffset = 0f;
 
             if (hasPlayer)
@@ -120,14 +120,14 @@ namespace Game.AI.Behaviors.Actions
                 }
                 else
                 {
-                    // Ось, перпендикулярная линии (в плоскости X/Z)
-                    right = new Vector3(-v.z, 0f, v.x).normalized;
+                    // Ось вдоль линии агент–игрок (в плоскости X/Z)
+                    axis = v.normalized;
                     
                     // Вектор от агента к игроку
                     var toPlayer = playerPos - agentPos;
                     
-                    // Смещение игрока относительно линии (скалярное произведение с осью)
-                    playerOffset = Vector3.Dot(right, toPlayer);
+                    // Смещение игрока вдоль оси (скалярное произведение с осью)
+                    playerOffset = Vector3.Dot(axis, toPlayer);
                 }
             }
 
@@ -159,7 +159,7 @@ namespace Game.AI.Behaviors.Actions
                 if (hasPlayer)
                 {
                     var v2 = pos - agentPos;
-                    var offsetPoint = Vector3.Dot(right, v2);
+                    var offsetPoint = Vector3.Dot(axis, v2);
 
                     if (Mathf.Abs(offsetPoint) < 0.01f)
                     {
@@ -243,9 +243,9 @@ namespace Game.AI.Behaviors.Actions
             if (_navMeshAgent != null && _navMeshAgent.TryEnsureOnNavMesh())
             {
                 // Используем NavMeshAgent только если можем гарантированно поставить его на NavMesh
-                if (targetChanged)
+                if (targetChanged || (!_navMeshAgent.hasPath && !_navMeshAgent.pathPending))
                 {
-                    // Re-issued only when the target has moved since the last tick.
+                    // Re-issued when the target has moved since the last tick or no path is set.
                     _navMeshAgent.SetDestination(_colliderAdjustedTargetPosition);
                 }
 
@@ -331,6 +331,12 @@ namespace Game.AI.Behaviors.Actions
 
         protected override void OnDeserialize()
         {
+            _playerObject = GameObject.FindWithTag("Player");
+            _target = GetClosestTarget();
+            if (_target == null)
+            {
+                return;
+            }
             Initialize();
         }
 
