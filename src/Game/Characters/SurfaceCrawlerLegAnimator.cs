@@ -59,7 +59,7 @@ namespace Game.Characters
             // keeps OnEnable from running.
             if (_movement == null || active == 0)
                 enabled = false;
-            if (!enabled)
+            if (_movement == null || active == 0)
                 return;
 
             _baseLocalRotations = new Quaternion[_meshes.Length];
