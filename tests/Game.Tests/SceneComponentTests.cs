@@ -110,6 +110,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Crawler_StaysOnAShelfAboveTheFloor()
+        {
+            using var play = new Play();
+            var rat = GameObject.Find("G_Rat");
+            var shelf = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            shelf.transform.position = rat.transform.position + new Vector3(0f, 0.25f, 0f);
+            shelf.transform.localScale = new Vector3(4f, 0.5f, 4f);
+            rat.transform.position += new Vector3(0f, 0.5f, 0f);
+
+            play.Do("120");
+            Assert.Equal(-199.48f, rat.transform.position.y, 2);
+        }
+
+        [Fact]
         public void PhysicsScatter_SpawnsWithCapsulesBakesIntoARootAndClears()
         {
             using var play = new Play();

@@ -684,10 +684,10 @@ namespace Game.Characters
                     RaycastHit h = raw[j];
                     if (IsOurCollider(h.collider))
                         continue;
-                    // The current ground is excluded so the ray hitting the shelf still underfoot
-                    // is not mistaken for the floor below.
+                    // A ray that meets the current ground still has the shelf underfoot, so it
+                    // stops there and cannot reach the floor below.
                     if (_probeGroundCollider != null && h.collider == _probeGroundCollider)
-                        continue;
+                        break;
                     if (!IsFloorLike(h.normal))
                         continue;
 
