@@ -173,7 +173,7 @@ namespace Game.Dialogs.Application
             var startQuestId = ActiveDialog.StartQuestId;
 
             // The Uid.Empty check also keeps a dialog with an empty id out of the save.
-            if (!_isEphemeralActive && dialogId != Uid.Empty)
+            if (activateQuestOnEnd && !_isEphemeralActive && dialogId != Uid.Empty)
             {
                 ActiveDialog.Status = DialogStatus.Completed;
                 _dialogRepository.AddOrUpdateDialog(ActiveDialog);
