@@ -43,7 +43,7 @@ namespace Game.Interactables.Impls
         /// <summary>
         /// Возвращает описание интерактивного объекта.
         /// </summary>
-        public string Description => $"Press E to open {Name}";
+        public string Description => string.IsNullOrEmpty(description) ? $"Press E to open {Name}" : description;
 
         /// <summary>
         /// Возвращает тип интерактивного объекта.
