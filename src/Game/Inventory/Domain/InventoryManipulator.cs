@@ -70,7 +70,7 @@ namespace Game.Inventory.Domain
             var fromCell = cells[fromIndex]; // взяли предмет в руку
             var toCell = cells[toIndex];     // положили на предмет
 
-            if (fromCell.IsEmpty || toCell.IsEmpty || fromCell.Currency.Uid != toCell.Currency.Uid)
+            if (fromIndex == toIndex || fromCell.IsEmpty || toCell.IsEmpty || fromCell.Currency.Uid != toCell.Currency.Uid)
             {
                 return false;
             }
