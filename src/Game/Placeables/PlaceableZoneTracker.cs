@@ -10,9 +10,10 @@ namespace Game.Placeables
     {
         /// <summary>
         /// Zones the object is currently overlapping; a zone with several colliders is entered on
-        /// each, so entries can be out of step with the actual overlap.
+        /// each, so overlapping colliders are counted per zone.
         /// </summary>
         private readonly HashSet<PlaceableZone> _zones = new();
+        private readonly Dictionary<PlaceableZone, int> _overlapCounts = new();
         private PlaceableZone _lastZone;
 
         /// <summary>
@@ -49,6 +50,8 @@ namespace Game.Placeables
                 return;
             }
 
+            _overlapCounts.TryGetValue(zone, out var count);
+            _overlapCounts[zone] = count + 1;
             _zones.Add(zone);
             _lastZone = zone;
         }
@@ -61,6 +64,14 @@ namespace Game.Placeables
                 return;
             }
 
+            _overlapCounts.TryGetValue(zone, out var count);
+            if (count > 1)
+            {
+                _overlapCounts[zone] = count - 1;
+                return;
+            }
+
+            _overlapCounts.Remove(zone);
             _zones.Remove(zone);
             if (_lastZone == zone)
             {
