@@ -97,10 +97,16 @@ namespace Game
                         _currentHintText = null;
                         _hintRequested = false;
                         _player.ChangeState(CharacterState.Interacting);
-                        await _interactionManager.HandleInteraction(_player, obj);
-                        // Reached only if HandleInteraction completes; if it throws, the player
-                        // stays Interacting.
-                        _player.ChangeState(CharacterState.Idle);
+                        try
+                        {
+                            await _interactionManager.HandleInteraction(_player, obj);
+                        }
+                        finally
+                        {
+                            // Runs whether HandleInteraction completes, throws or is cancelled,
+                            // so the player always returns to Idle.
+                            _player.ChangeState(CharacterState.Idle);
+                        }
                     }
                     return;
                 }
