@@ -81,6 +81,7 @@ namespace Game.Quests.Application
             GameData gameData = _gameDataProvider.Data;
             // The save list is rebuilt from scratch, so a quest taken out of the repository also
             // disappears from the save.
+            gameData.quests ??= new List<QuestSaveData>();
             gameData.quests.Clear();
 
             foreach (Quest quest in _quests.Values)
