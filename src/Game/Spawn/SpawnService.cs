@@ -105,7 +105,7 @@ namespace Game.Spawn
 
             // Looks up the first config with this key even when no pool was built for it; Spawn
             // then reports the missing pool.
-            var config = _configs.FirstOrDefault(c => c.PoolKey == poolKey);
+            var config = _configs.FirstOrDefault(c => c != null && c.PoolKey == poolKey);
             if (config == null)
             {
                 Debug.LogError($"[SpawnService] Конфигурация с ключом '{poolKey}' не найдена!");
@@ -134,7 +134,7 @@ namespace Game.Spawn
         /// </summary>
         public GameObject SpawnAtRandomPoint(string poolKey)
         {
-            var config = _configs.FirstOrDefault(c => c.PoolKey == poolKey);
+            var config = _configs.FirstOrDefault(c => c != null && c.PoolKey == poolKey);
             if (config == null)
             {
                 Debug.LogError($"[SpawnService] Конфигурация с ключом '{poolKey}' не найдена!");
