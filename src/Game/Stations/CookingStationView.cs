@@ -51,10 +51,19 @@ namespace Game.Stations
         }
 
         /// <summary>
-        /// Only unsubscribes. _station stays set, so TryBindStation returns early on the next
-        /// OnEnable and the handler is not re-added.
+        /// Only unsubscribes, and only when root is a separate object. When root is this object,
+        /// the handler stays subscribed so a state change can show the view again.
+        /// _station stays set, so TryBindStation returns early on the next OnEnable.
         /// </summary>
         private void OnDisable()
+        {
+            if (_station != null && root != gameObject)
+            {
+                _station.OnStateChanged -= OnStationStateChanged;
+            }
+        }
+
+        private void OnDestroy()
         {
             if (_station != null)
             {
