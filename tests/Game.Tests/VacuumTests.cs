@@ -123,6 +123,8 @@ namespace Game.Tests
             var inventory = UidMappingService.GetOrCreateUid("INV_Player");
             var ingredients = domain.GetAvailableIngredients(1);
             HumanIngredientVo meat = ingredients[0], bone = ingredients[1];
+            var briquette = UidMappingService.GetOrCreateUid("C_MeatBriquette");
+            container.Resolve<ICurrencyInventoryService>().AddCurrency(inventory, new CurrencyAmount(briquette, 3));
 
             domain.AddBriquette(stationId, inventory, 0);
             Assert.Equal(3, domain.CalculateExtractableAmount(station, meat));
@@ -133,6 +135,9 @@ namespace Game.Tests
             // A new briquette throws an active one under 31 away first.
             domain.AddBriquette(stationId, inventory, 0);
             domain.AddBriquette(stationId, inventory, 0);
+            Assert.Equal(2, domain.GetBriquetteCount(station));
+            // With no briquette left in the inventory nothing is added.
+            Assert.False(domain.AddBriquette(stationId, inventory, 0));
             Assert.Equal(2, domain.GetBriquetteCount(station));
 
             // Emptying the active one disposes it; the other becomes active.

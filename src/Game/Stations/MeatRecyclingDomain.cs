@@ -78,6 +78,13 @@ namespace Game.Stations
             var station = _stationFacade.Resolve(stationId);
             var meatBriquetteCurrencyId = UidMappingService.GetOrCreateUid(MEAT_BRIQUETTE_CURRENCY_ID);
 
+            // Inventory is charged before the state changes; nothing changes if the charge fails.
+            var cost = new CurrencyAmount(meatBriquetteCurrencyId, 1);
+            if (!_currencyInventoryService.RemoveCurrency(inventoryUid, cost))
+            {
+                return false;
+            }
+
             // Discarding a nearly empty active briquette may promote another one into index 0
             // before the new index is chosen.
             if (HasActiveBriquette(station))
@@ -100,11 +107,6 @@ namespace Game.Stations
             }
             // The Input count tracks the number of briquettes. DisposeBriquette decrements it.
             station.State.Input[meatBriquetteCurrencyId]++;
-
-            var cost = new CurrencyAmount(meatBriquetteCurrencyId, 1);
-            // Inventory is charged after the state has changed, and the result of RemoveCurrency
-            // is not checked.
-            _currencyInventoryService.RemoveCurrency(inventoryUid, cost);
 
             _stationFacade.Save();
 
