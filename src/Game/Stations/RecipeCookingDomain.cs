@@ -49,13 +49,31 @@ namespace Game.Stations
                 station.State.Input[component.Uid] -= (long)component.Value * count;
             }
 
+            var previousTotalCount = station.State.ProcessTotalCount;
+            var previousRemainingCount = station.State.ProcessRemainingCount;
+            var previousStepDurationMs = station.State.ProcessStepDurationMs;
+            var previousDishId = station.State.LastCookDishId;
             station.State.ProcessTotalCount = count;
             station.State.ProcessRemainingCount = count;
             station.State.ProcessStepDurationMs = durationMs;
             station.State.LastCookDishId = dishId;
             // The ingredients are already spent here; if the station is busy or durationMs is not
-            // positive, this returns false without giving them back.
-            return station.TryStartProcess(dishId, durationMs);
+            // positive, they are given back and the previous batch state is restored.
+            if (station.TryStartProcess(dishId, durationMs))
+            {
+                return true;
+            }
+
+            foreach (CurrencyAmount component in dish.ingredients)
+            {
+                station.State.Input[component.Uid] += (long)component.Value * count;
+            }
+
+            station.State.ProcessTotalCount = previousTotalCount;
+            station.State.ProcessRemainingCount = previousRemainingCount;
+            station.State.ProcessStepDurationMs = previousStepDurationMs;
+            station.State.LastCookDishId = previousDishId;
+            return false;
         }
 
         /// <summary>
