@@ -24,6 +24,7 @@ namespace Game.UI.Hud
         /// overwritten.
         /// </summary>
         private bool _hasPending;
+        private bool _pendingVisible;
         private const float Epsilon = 0.001f;
         /// <summary>
         /// MinValue sentinels make sure the first real update always gets past the equality check.
@@ -63,7 +64,7 @@ namespace Game.UI.Hud
             }
 
             // Hidden until a visibility signal shows it.
-            _root.style.display = DisplayStyle.None;
+            _root.style.display = _pendingVisible ? DisplayStyle.Flex : DisplayStyle.None;
 
             // If values were published before UI was ready, apply them now.
             ApplyIfPending();
@@ -71,7 +72,8 @@ namespace Game.UI.Hud
 
         private void OnVacuumContainerBarVisible(VacuumContainerBarVisibleSignal signal)
         {
-            // A visibility signal that arrives before InitializeUI is dropped, not buffered.
+            // A visibility signal that arrives before InitializeUI is kept and applied there.
+            _pendingVisible = signal.Visible;
             if (_root == null)
                 return;
 
