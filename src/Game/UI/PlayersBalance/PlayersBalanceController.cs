@@ -112,13 +112,12 @@ namespace Game.UI.PlayersBalance
             
             // Non-readable textures cannot be read with GetPixels, so the texture is copied
             // through a temporary render texture and read back. That path blits the whole texture
-            // into a sprite-sized target, so it matches the sprite only when the sprite covers the
-            // whole texture.
+            // into a texture-sized target and reads back only the sprite's rect.
             if (!sourceTexture.isReadable)
             {
                 RenderTexture temporaryRT = RenderTexture.GetTemporary(
-                    (int)rect.width, 
-                    (int)rect.height, 
+                    sourceTexture.width, 
+                    sourceTexture.height, 
                     0, 
                     RenderTextureFormat.ARGB32, 
                     RenderTextureReadWrite.Linear);
@@ -131,7 +130,7 @@ namespace Game.UI.PlayersBalance
                 
                 croppedTexture = new Texture2D((int)rect.width, (int)rect.height, TextureFormat.RGBA32, false);
                 croppedTexture.ReadPixels(
-                    new Rect(0, 0, rect.width, rect.height), 
+                    new Rect(rect.x, rect.y, rect.width, rect.height), 
                     0, 
                     0);
                 croppedTexture.Apply();
