@@ -458,14 +458,23 @@ namespace Game.UI.Shop
             return _isVisible;
         }
 
+        private static readonly System.Collections.Generic.Dictionary<Sprite, Texture2D> _extractedTextures = new();
+
         /// <summary>
         /// Copies the sprite's own rectangle into a new texture so an atlas sprite shows alone as a
-        /// background. A new texture is made on every call.
+        /// background. The texture is made once per sprite and reused on later calls.
         /// </summary>
         private static void SetSpriteAsBackground(VisualElement element, Sprite sprite)
         {
             if (sprite == null || element == null)
                 return;
+
+            if (_extractedTextures.TryGetValue(sprite, out var cachedTexture) && cachedTexture != null)
+            {
+                element.style.backgroundImage = new StyleBackground(cachedTexture);
+                element.style.unityBackgroundImageTintColor = Color.white;
+                return;
+            }
 
             var sourceTexture = sprite.texture;
             var textureRect = sprite.rect;
@@ -477,8 +486,8 @@ namespace Game.UI.Shop
             if (!sourceTexture.isReadable)
             {
                 var tempRT = RenderTexture.GetTemporary(
-                    (int)textureRect.width,
-                    (int)textureRect.height,
+                    sourceTexture.width,
+                    sourceTexture.height,
                     0,
                     RenderTextureFormat.ARGB32,
                     RenderTextureReadWrite.sRGB);
@@ -488,8 +497,8 @@ namespace Game.UI.Shop
                 var previousActive = RenderTexture.active;
                 RenderTexture.active = tempRT;
                 
-                // This blits the whole source texture into a target sized to the sprite rect, and
-                // the sprite's offset is not applied on this path.
+                // This blits the whole source texture into a texture-sized target and reads back
+                // only the sprite's rect.
                 Graphics.Blit(sourceTexture, tempRT);
                 
                 extractedTexture = new Texture2D(
@@ -499,7 +508,7 @@ namespace Game.UI.Shop
                     false);
                 
                 extractedTexture.ReadPixels(
-                    new Rect(0, 0, textureRect.width, textureRect.height),
+                    new Rect(textureRect.x, textureRect.y, textureRect.width, textureRect.height),
                     0,
                     0);
                 extractedTexture.Apply();
@@ -527,6 +536,7 @@ namespace Game.UI.Shop
                 extractedTexture.Apply();
             }
 
+            _extractedTextures[sprite] = extractedTexture;
             element.style.backgroundImage = new StyleBackground(extractedTexture);
             element.style.unityBackgroundImageTintColor = Color.white;
         }
