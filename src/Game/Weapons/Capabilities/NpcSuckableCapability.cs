@@ -94,9 +94,9 @@ namespace Game.Weapons.Capabilities
             base.OnSuctionEnd(captured);
             if (captured)
             {
-                // Assumes both behavior agent and animator exist on captured NPCs; unlike the
-                // NavMeshAgent they are not null-checked.
-                _behaviorAgent.SetVariableValue<bool>(IsCaughtVarName, true);
+                // Assumes the animator exists on captured NPCs; unlike the NavMeshAgent and the
+                // behavior agent it is not null-checked.
+                if (_behaviorAgent != null) _behaviorAgent.SetVariableValue<bool>(IsCaughtVarName, true);
                 _animator.SetTrigger(FloatingTriggerHash);
             }
         }
@@ -112,7 +112,7 @@ namespace Game.Weapons.Capabilities
             base.OnSuctionEnd(captured, weaponRange);
             if (captured)
             {
-                _behaviorAgent.SetVariableValue<bool>(IsCaughtVarName, true);
+                if (_behaviorAgent != null) _behaviorAgent.SetVariableValue<bool>(IsCaughtVarName, true);
                 _animator.SetTrigger(FloatingTriggerHash);
             }
         }
@@ -121,7 +121,7 @@ namespace Game.Weapons.Capabilities
         {
             base.UpdateInitialTransform();
             // Undoes capture: clears IsCaught, restores navigation and the "Gatherable" layer.
-            _behaviorAgent.SetVariableValue<bool>(IsCaughtVarName, false);
+            if (_behaviorAgent != null) _behaviorAgent.SetVariableValue<bool>(IsCaughtVarName, false);
             if (_navMeshAgent != null) _navMeshAgent.enabled = true;
             SetLayerRecursiveSafe(_gatherableLayer);
         }
