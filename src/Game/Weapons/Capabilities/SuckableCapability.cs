@@ -466,14 +466,14 @@ namespace Game.Weapons.Capabilities
             if (moveRoot != null)
             {
                 // A separate move root goes back under its Awake-time parent; when the root is
-                // this object, it is detached to the scene root.
+                // this object, it leaves the suction target for the parent it had before capture.
                 if (moveRoot != transform)
                 {
                     moveRoot.SetParent(_initialMoveRootParent);
                 }
-                else
+                else if (moveRoot.parent == _suctionTarget)
                 {
-                    moveRoot.SetParent(null);
+                    moveRoot.SetParent(_originalParent);
                 }
 
                 // Scale is restored here too, so an object returned to the pool comes back at
