@@ -114,8 +114,10 @@ namespace Game.Weapons.Views
                         _bloodReparentRoutine = null;
                     }
 
-                    // Detaching with worldPositionStays keeps the blood where it was spawned
-                    // instead of following the muzzle.
+                    // The blood starts at the muzzle; detaching with worldPositionStays then keeps
+                    // it where it was spawned instead of following the muzzle.
+                    bloodRoot.SetParent(muzzleTransform, false);
+                    bloodRoot.localPosition = Vector3.zero;
                     bloodRoot.SetParent(null, true);
                     _bloodReparentRoutine = StartCoroutine(ReturnBloodToMuzzleAfterDelay(bloodRoot));
                 }
