@@ -49,7 +49,7 @@ public class LightFlickerEffect : MonoBehaviour
 
         // Clear the queue
 
-        smoothQueue.Clear();
+        smoothQueue?.Clear();
 
         lastSum = 0;
 
