@@ -122,7 +122,7 @@ public class LightFlickerEffect : MonoBehaviour
 
         // Assign light intensity to average continuously
 
-        GetComponent<Light>().intensity = lastSum / (float)smoothQueue.Count;
+        GetComponent<Light>().intensity = lastSum / smoothQueue.Count;
 
     }
 

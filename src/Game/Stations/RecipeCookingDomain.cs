@@ -37,7 +37,7 @@ namespace Game.Stations
             {
                 // The product is computed in long so a large count times the amount does not
                 // overflow int.
-                long requiredTotal = (long)component.Value * count;
+                long requiredTotal = component.Value * count;
                 if (!station.State.Input.TryGetValue(component.Uid, out long available) || available < requiredTotal)
                 {
                     return false;
@@ -46,7 +46,7 @@ namespace Game.Stations
 
             foreach (CurrencyAmount component in dish.ingredients)
             {
-                station.State.Input[component.Uid] -= (long)component.Value * count;
+                station.State.Input[component.Uid] -= component.Value * count;
             }
 
             var previousTotalCount = station.State.ProcessTotalCount;
@@ -66,7 +66,7 @@ namespace Game.Stations
 
             foreach (CurrencyAmount component in dish.ingredients)
             {
-                station.State.Input[component.Uid] += (long)component.Value * count;
+                station.State.Input[component.Uid] += component.Value * count;
             }
 
             station.State.ProcessTotalCount = previousTotalCount;

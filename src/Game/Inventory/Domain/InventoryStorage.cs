@@ -60,7 +60,7 @@ namespace Game.Inventory.Domain
                 var owner = invVo.ownerId;
 
                 List<IInventoryCell> cells = new List<IInventoryCell>();
-                for (var i = 0; i < (int)invVo.cellsAmount; i++)
+                for (var i = 0; i < invVo.cellsAmount; i++)
                 {
                     cells.Add(new InventoryCell(i, new CurrencyAmount()));
                 }

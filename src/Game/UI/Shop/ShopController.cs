@@ -306,7 +306,7 @@ namespace Game.UI.Shop
 
             var wallet = _walletService.GetOrCreatePlayer();
             // Buy price is for one unit, matching the quantity of 1 in OnBuyItemClicked.
-            var priceAmount = new CurrencyAmount(_moneyCurrencyUid, (long)currencyVo.price);
+            var priceAmount = new CurrencyAmount(_moneyCurrencyUid, currencyVo.price);
             var canAfford = wallet.Has(priceAmount);
             
             if (!canAfford)
