@@ -12,8 +12,7 @@ namespace Game.Placeables
         /// Zones the object is currently overlapping; a zone with several colliders is entered on
         /// each, so overlapping colliders are counted per zone.
         /// </summary>
-        private readonly HashSet<PlaceableZone> _zones = new();
-        private readonly Dictionary<PlaceableZone, int> _overlapCounts = new();
+        private readonly Dictionary<PlaceableZone, int> _zones = new();
         private PlaceableZone _lastZone;
 
         /// <summary>
@@ -24,12 +23,12 @@ namespace Game.Placeables
         {
             get
             {
-                if (_lastZone != null && _zones.Contains(_lastZone))
+                if (_lastZone != null && _zones.ContainsKey(_lastZone))
                 {
                     return _lastZone;
                 }
 
-                foreach (var z in _zones)
+                foreach (var z in _zones.Keys)
                 {
                     return z;
                 }
@@ -50,9 +49,8 @@ namespace Game.Placeables
                 return;
             }
 
-            _overlapCounts.TryGetValue(zone, out var count);
-            _overlapCounts[zone] = count + 1;
-            _zones.Add(zone);
+            _zones.TryGetValue(zone, out var count);
+            _zones[zone] = count + 1;
             _lastZone = zone;
         }
 
@@ -64,14 +62,13 @@ namespace Game.Placeables
                 return;
             }
 
-            _overlapCounts.TryGetValue(zone, out var count);
+            _zones.TryGetValue(zone, out var count);
             if (count > 1)
             {
-                _overlapCounts[zone] = count - 1;
+                _zones[zone] = count - 1;
                 return;
             }
 
-            _overlapCounts.Remove(zone);
             _zones.Remove(zone);
             if (_lastZone == zone)
             {
