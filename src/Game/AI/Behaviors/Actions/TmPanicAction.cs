@@ -36,7 +36,7 @@ namespace Game.AI.Behaviors.Actions
         /// this node overrides it.
         /// </summary>
         private float _previousStoppingDistance;
-        private Vector3 _targetPosition;
+        [CreateProperty] private Vector3 _targetPosition;
         private Vector3 _colliderAdjustedTargetPosition;
         /// <summary>
         /// The larger horizontal half-extent of the agent's collider, added to DistanceThreshold so
