@@ -46,6 +46,11 @@ namespace Game.Interactables.Handlers
                 Debug.Log($"[{nameof(WeaponInteractionHandler)}] weaponUid почему-то Empty: {interactionData.Name}");
                 return false;
             }
+
+            // On failure nothing is granted and the pickup is not recorded as scene-removed, so
+            // the object stays and comes back on reload.
+            if (!await source.Interact(character))
+                return false;
             
             // Сначала добавляем в инвентарь, чтобы показывалось в UI
             int stage = 1;
@@ -66,11 +71,6 @@ namespace Game.Interactables.Handlers
             
             // Firing the signal to equip the weapon
             _signalBus.Fire(new EquipWeaponSignal(weaponUid, stage));
-
-            // On failure the pickup is not recorded as scene-removed, so the object comes back on
-            // reload.
-            if (!await source.Interact(character))
-                return false;
 
             if (source is Component sourceComponent)
             {
