@@ -113,6 +113,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MeatStation_EmptiesTheVacuum_SoTheNextOneInItsCellStartsEmpty()
+        {
+            using var play = new Play();
+            EquipAndFaceTheChunk(play);
+            play.Do("hold Mouse0 70", "axis Vertical 1 20", "axis \"Mouse X\" 3 20", "press E", "30", "press E", "30",
+                "drag inventory-item#10 briquette-drop-zone");
+
+            // The briquette has left the vacuum's cell for the station; the stand's vacuum lands there.
+            var ui = play.Do("press Escape", "10", "axis \"Mouse X\" 3 25", "press E", "60", "ui");
+
+            Assert.Contains("vacuum-capacity-label \"0 / 5\"", ui);
+            Assert.Equal(0, ContainerCount(play));
+        }
+
+        [Fact]
         public void MeatRecycling_WeightRules()
         {
             using var play = new Play();

@@ -37,6 +37,7 @@ namespace Game.Interactables.Handlers.StationTypes
         private readonly StationFacade _stationFacade;
         private readonly IPlayerHeldItemService _playerHeldItemService;
         private readonly IInventoryService _inventoryService;
+        private readonly IInventoryRepository _inventoryRepository;
         private readonly ICurrencyInventoryService _currencyInventoryService;
         private readonly IContainersBase _containersBase;
         private readonly LazyInject<WeaponController> _weaponController;
@@ -55,6 +56,7 @@ namespace Game.Interactables.Handlers.StationTypes
             StationFacade stationFacade,
             IPlayerHeldItemService playerHeldItemService,
             IInventoryService inventoryService,
+            IInventoryRepository inventoryRepository,
             ICurrencyInventoryService currencyInventoryService,
             IContainersBase containersBase,
             LazyInject<WeaponController> weaponController,
@@ -68,6 +70,7 @@ namespace Game.Interactables.Handlers.StationTypes
             _stationFacade = stationFacade;
             _playerHeldItemService = playerHeldItemService;
             _inventoryService = inventoryService;
+            _inventoryRepository = inventoryRepository;
             _currencyInventoryService = currencyInventoryService;
             _containersBase = containersBase;
             _weaponController = weaponController;
@@ -472,6 +475,8 @@ namespace Game.Interactables.Handlers.StationTypes
                 return false;
             }
             removedItem = true;
+            // Начинка переносится, а не копируется: иначе следующий пылесос в этой ячейке получит её снова
+            cell.SetContainerChildren(null);
 
             // После удаления пылесоса сбрасываем статус вместимости, чтобы HUD не оставался в состоянии FULL
             _signalBus.Fire(new UpdateVacuumContainerCapacitySignal(0, 0));
@@ -508,10 +513,8 @@ namespace Game.Interactables.Handlers.StationTypes
                     {
                         Debug.LogWarning($"[{nameof(MeatProcessingStationHandler)}] Не удалось добавить {child.childCurrencyId} x{currencyPerAdd} (осталось {remaining}) в инвентарь игрока");
                         addFailed = true;
-                        // After the first failed add, the rest of this child is abandoned and the
-                        // loop moves on to the next child. The vacuum is already removed at this
-                        // point, so any remainder is not returned to the inventory and the method
-                        // only reports false.
+                        // After the first failed add, the rest of this child is left for the
+                        // vacuum and the loop moves on to the next child.
                         break;
                     }
                 }
@@ -519,6 +522,25 @@ namespace Game.Interactables.Handlers.StationTypes
                 // Сохраняем остаток (если не удалось добавить всё)
                 child.count = remaining;
                 childrenSnapshot[i] = child;
+            }
+
+            // Что не поместилось, не теряется: пылесос возвращается в свою ячейку с остатком, а то,
+            // что успело лечь в эту ячейку, снова уходит в него.
+            if (addFailed && cell is InventoryCell vacuumCell)
+            {
+                if (!vacuumCell.IsEmpty)
+                {
+                    int landed = childrenSnapshot.FindIndex(c => c.childCurrencyId == vacuumCell.Currency.Uid);
+                    var landedCurrency = containerVo?.childCurrencies?.FirstOrDefault(cc => cc.childCurrencyId == vacuumCell.Currency.Uid);
+                    childrenSnapshot[landed] = new ContainerChildEntry(vacuumCell.Currency.Uid,
+                        childrenSnapshot[landed].count + (int)(vacuumCell.Currency.Value / Mathf.Max(1, landedCurrency?.currencyPerAdd ?? 1)));
+                }
+
+                vacuumCell.SetCurrency(new CurrencyAmount(vacuumCurrencyUid, 1));
+                vacuumCell.SetContainerChildren(childrenSnapshot);
+                _inventoryRepository.Save();
+                _currencyInventoryService.Processed?.Invoke(inventoryUid);
+                removedItem = false;
             }
 
             // If every child had a count of zero or less, nothing needed moving, so the transfer
